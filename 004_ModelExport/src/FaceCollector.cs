@@ -4,6 +4,7 @@ using Autodesk.Navisworks.Api.Interop;
 using Autodesk.Navisworks.Api.Interop.ComApi;
 using VMModelContainer;
 using System.Windows.Media.Media3D;
+using Point3D = System.Windows.Media.Media3D.Point3D;
 
 //readly simple primitives class. for triangular extraction from navis 
 // from COM api. 

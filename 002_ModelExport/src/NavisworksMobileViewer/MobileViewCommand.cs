@@ -10,7 +10,6 @@ using Autodesk.Navisworks.Api.Interop.ComApi;
 using Autodesk.Navisworks.Api.ComApi;
 using System.Windows;
 using System.Diagnostics;
-using s = EPIC.Launcher;
 using UserInterface;
 using ModelExport;
 using CommonFiles;
@@ -64,7 +63,7 @@ namespace NavisworksMobileViewer
                 if (name == GetResourceString(0))
                 {
                     VWLicense.License(ProductInfocs.AppliactionName.Navisworks.ToString(), ProductInfocs.ProductName.Mobile.ToString());
-                    new NavisworksExporter().bocah8fmI();
+                    new NavisworksExporter().ExportActiveDocument();
                 }
 
                 else if (name == GetResourceString(36))
