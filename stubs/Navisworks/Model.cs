@@ -23,8 +23,8 @@ namespace Autodesk.Navisworks.Api
         }
 
         public string DisplayName { get; set; }
-        public string ClassName { get; set; }
-        public string ClassDisplayName { get; set; }
+        public string ClassName { get; set; } = "";
+        public string ClassDisplayName { get; set; } = "";
         public bool IsHidden { get; set; }
         public bool IsInsert { get; set; }
         public int InstanceHashCode { get; set; }
