@@ -23,31 +23,24 @@ namespace Autodesk.Navisworks.Api
             get { return plugins; }
         }
 
-        public static Progress CurrentProgress { get; private set; }
-
         public static Progress BeginProgress(string title, string message)
         {
-            CurrentProgress = new Progress(title, message);
-            ProgressBegun?.Invoke(CurrentProgress);
-            return CurrentProgress;
+            Progress progress = new Progress();
+            ProgressBegun?.Invoke(progress);
+            return progress;
         }
 
         public static void EndProgress()
         {
-            CurrentProgress = null;
         }
     }
 
     public class Progress
     {
-        internal Progress(string title, string message)
+        internal Progress()
         {
-            Title = title;
-            Message = message;
         }
 
-        public string Title { get; }
-        public string Message { get; }
         public bool IsCanceled { get; private set; }
 
         /// <summary>The fraction last reported through Update.</summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -17,23 +18,13 @@ namespace VMCommon
             {
                 byte[] keyBytes = sha.ComputeHash(Encoding.UTF8.GetBytes(key));
                 aes.Key = keyBytes;
-                aes.IV = sha.ComputeHash(keyBytes).Take16();
+                aes.IV = sha.ComputeHash(keyBytes).Take(16).ToArray();
                 using (ICryptoTransform encryptor = aes.CreateEncryptor())
                 {
                     byte[] plain = Encoding.UTF8.GetBytes(text);
                     return Convert.ToBase64String(encryptor.TransformFinalBlock(plain, 0, plain.Length));
                 }
             }
-        }
-    }
-
-    internal static class ByteArrayExtensions
-    {
-        internal static byte[] Take16(this byte[] bytes)
-        {
-            byte[] first = new byte[16];
-            Array.Copy(bytes, first, 16);
-            return first;
         }
     }
 }
