@@ -67,7 +67,8 @@ namespace Tests
             ModelItem first = Square("First", 0, 0, 0);
             ModelItem again = Square("Again", 0, 0, 0);
             again.InstanceHashCode = first.InstanceHashCode;
-            Export run = RunExport(Part.All[number], exporter => Open(first, again));
+            Open(first, again);
+            Export run = RunExport(Part.All[number]);
             Assert.Equal(new[] { "First", "Again" }, Groups(run));
             Assert.Equal(new[] { "o First" }, run.Lines("o "));
         }

@@ -171,13 +171,12 @@ namespace Tests
         /// target file; the scene is read from the archive EpicWriter left, while the first dialog
         /// after it is open, before the export deletes its folder.
         /// </summary>
-        protected static Export RunExport(Part part, Action<object> prepare = null)
+        protected static Export RunExport(Part part)
         {
             Export run = new Export { Target = Path.Combine(Path.GetTempPath(), "export-" + part.Number + ".epic") };
             File.Delete(run.Target);
             string archive = Path.Combine(SceneFolder, "#634.EPICZIP");
             object exporter = part.Create(part.Exporter);
-            prepare?.Invoke(exporter);
             run.Dialogs = Dialogs(() => run.Result = (bool)Call(exporter, part.ExportBehindCheck, run.Target), shown =>
             {
                 if (run.Obj == null && File.Exists(archive))
