@@ -21,8 +21,8 @@ namespace Tests
         [Fact]
         public void VersionLabelOfAKnownEditionAndAnUnknownNameUnchanged()
         {
-            Assert.Equal("2.6.6.2 (03.06.2019)", AppVersions.getVersion("MELLETOR AG"));
-            Assert.Equal("melletor ag", AppVersions.getVersion("melletor ag"));
+            Assert.Equal("1.0.6.1 (20.02.2019)", AppVersions.getVersion("NWSouth"));
+            Assert.Equal("nwjapan", AppVersions.getVersion("nwjapan"));
         }
 
         [Fact]
