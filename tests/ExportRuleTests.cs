@@ -183,5 +183,21 @@ namespace Tests
                 }
             }
         }
+
+        [Theory]
+        [InlineData("001")]
+        [InlineData("005")]
+        public void CollectorsSkipATriangleWhoseVertexCarriesNoNormal(string number)
+        {
+            Part part = Part.All[number];
+            CommonSettings.getSettings.Normals = true;
+            InwSimpleVertex vertex = (InwSimpleVertex)Activator.CreateInstance(typeof(InwSimpleVertex),
+                BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { new float[] { 1, 2, 3 }, new float[0] }, null);
+            InwSimplePrimitivesCB collector = (InwSimplePrimitivesCB)part.Create(part.Collector);
+            collector.Triangle(vertex, vertex, vertex);
+            VMFace collected = (VMFace)collector.GetType().GetProperty("Facedata").GetValue(collector);
+            Assert.Empty(collected.vertices);
+            Assert.Empty(collected.normals);
+        }
     }
 }

@@ -37,6 +37,8 @@ public class PrimitiveFaceCollector : InwSimplePrimitivesCB
         VMFace vMFace;
 
         vMFace = getdata(v1, v2, v3);
+        // getdata gives null when a vertex cannot be read; that triangle is skipped.
+        if (vMFace == null) return;
         Facedata.vertices.Add(new Point3D(vMFace.vertices[0].X, vMFace.vertices[0].Y, vMFace.vertices[0].Z));
         Facedata.vertices.Add(new Point3D(vMFace.vertices[1].X, vMFace.vertices[1].Y, vMFace.vertices[1].Z));
         Facedata.vertices.Add(new Point3D(vMFace.vertices[2].X, vMFace.vertices[2].Y, vMFace.vertices[2].Z));

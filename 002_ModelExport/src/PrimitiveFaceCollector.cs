@@ -39,6 +39,8 @@ public class PrimitiveFaceCollector : InwSimplePrimitivesCB
     public void Triangle(InwSimpleVertex v1, InwSimpleVertex v2, InwSimpleVertex v3)
     {
         VMFace temp = getdata(v1, v2, v3);
+        // getdata gives null when a vertex cannot be read; that triangle is skipped.
+        if (temp == null) return;
 
         // Each call adds exactly three vertices, so the vertex count is always a multiple of
         // three.

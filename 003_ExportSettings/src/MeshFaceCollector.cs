@@ -36,6 +36,8 @@ public class MeshFaceCollector : InwSimplePrimitivesCB
     public void Triangle(InwSimpleVertex v1, InwSimpleVertex v2, InwSimpleVertex v3)
     {
         VMFace d = getdata(v1, v2, v3);
+        // getdata gives null when a vertex cannot be read; that triangle is skipped.
+        if (d == null) return;
 
         Facedata.vertices.Add(new Point3D(d.vertices[0].X, d.vertices[0].Y, d.vertices[0].Z));
         Facedata.vertices.Add(new Point3D(d.vertices[1].X, d.vertices[1].Y, d.vertices[1].Z));

@@ -35,6 +35,8 @@ public class FaceCollector : InwSimplePrimitivesCB
      public void Triangle(InwSimpleVertex v1, InwSimpleVertex v2, InwSimpleVertex v3) 
      {
         VMFace e = getdata(v1, v2, v3);
+        // getdata gives null when a vertex cannot be read; that triangle is skipped.
+        if (e == null) return;
 
         Facedata.vertices.Add(new Point3D(e.vertices[0].X, e.vertices[0].Y, e.vertices[0].Z));
         Facedata.vertices.Add(new Point3D(e.vertices[1].X, e.vertices[1].Y, e.vertices[1].Z));

@@ -43,6 +43,8 @@ public class FaceCollector : InwSimplePrimitivesCB
     {
         VMFace normalize;
         normalize = getdata(v1,v2,v3);
+        // getdata gives null when a vertex cannot be read; that triangle is skipped.
+        if (normalize == null) return;
 
         facedata.vertices.Add(new Point3D(normalize.vertices[0].X, normalize.vertices[0].Y, normalize.vertices[0].Z));
         facedata.vertices.Add(new Point3D(normalize.vertices[1].X, normalize.vertices[1].Y, normalize.vertices[1].Z));
