@@ -66,8 +66,10 @@ namespace Tests
             double[] moveBy10InX = { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 10, 0, 0, 1 };
             Open(Square("Wall", 0, 0, 0, 2, moveBy10InX));
             Export run = RunExport(Part.All[number]);
-            Assert.True(run.Result);
-            Assert.Equal(new[] { "#1268: #1162", "#2144: #2078" }, run.Dialogs);
+            // The package's name ends in a hidden suffix, so it is not found: the export says so
+            // and fails.
+            Assert.False(run.Result);
+            Assert.Equal(new[] { "#1268: #1162" }, run.Dialogs);
             Assert.Equal(new[] { "v 10 0 0", "v 12 0 0", "v 12 0 -2", "v 10 0 -2" }, run.Lines("v "));
             Assert.Equal(new[] { "f 1 2 3", "f 1 3 4" }, run.Lines("f "));
             Assert.False(Directory.Exists(SceneFolder));
@@ -85,6 +87,10 @@ namespace Tests
             string obj = ReadObj(package.Skip(28).ToArray());
             Assert.Contains("v 2 0 -2\n", obj);
             Assert.Contains("f 1 3 4\n", obj);
+
+            Export failed = RunExport(Part.All["002"], Path.Combine(Path.GetTempPath(), "no-such-folder", "export-002.epic"));
+            Assert.False(failed.Result);
+            Assert.Equal(new[] { ": #1056" }, failed.Dialogs);
         }
 
         [Theory]

@@ -168,13 +168,17 @@ namespace Tests
 
         /// <summary>
         /// Calls the private method that follows the part's licence check, with a new exporter and a
-        /// target file; the scene is read from the archive EpicWriter left, while the first dialog
-        /// after it is open, before the export deletes its folder.
+        /// target file (a new one in the temp folder unless given); the scene is read from the
+        /// archive EpicWriter left, while the first dialog after it is open, before the export
+        /// deletes its folder.
         /// </summary>
-        protected static Export RunExport(Part part)
+        protected static Export RunExport(Part part, string target = null)
         {
-            Export run = new Export { Target = Path.Combine(Path.GetTempPath(), "export-" + part.Number + ".epic") };
-            File.Delete(run.Target);
+            Export run = new Export { Target = target ?? Path.Combine(Path.GetTempPath(), "export-" + part.Number + ".epic") };
+            if (File.Exists(run.Target))
+            {
+                File.Delete(run.Target);
+            }
             string archive = Path.Combine(SceneFolder, "#634.EPICZIP");
             object exporter = part.Create(part.Exporter);
             run.Dialogs = Dialogs(() => run.Result = (bool)Call(exporter, part.ExportBehindCheck, run.Target), shown =>

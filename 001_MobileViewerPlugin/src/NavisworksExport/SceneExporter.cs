@@ -87,8 +87,8 @@ namespace NavisworksExport
 
         /// <summary>
         /// Walks the chosen items and writes groups and geometry into a temp folder, then packages
-        /// the saved scene into fileName. Returns false on cancel, on a failed save, or on any
-        /// exception, whose message is shown as an alert.
+        /// the saved scene into fileName. Returns false on cancel, on a failed save, when no package
+        /// is written, or on any exception, whose message is shown as an alert.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool ExportScene(string fileName)
@@ -398,13 +398,14 @@ namespace NavisworksExport
                 {
                     // The package source is the writer's output, named after the export name plus
                     // a resource suffix. If that file is missing, the user gets a yes/no prompt
-                    // instead of a package.
+                    // instead of a package, and the run returns false.
                     string mti = Path.Combine(tempFolder, (string)ConcatText(exportName, GetText(756)));
                     if (File.Exists(mti))
                     {
-                        // A failed package write shows an alert, but the run still ends with the
-                        // final message and returns true.
-                        if (WritePackage(mti, targetFile))
+                        // A failed package write shows an alert and returns false, without the
+                        // final message.
+                        bool packaged = WritePackage(mti, targetFile);
+                        if (packaged)
                         {
                             if (MessageBox.Show((string)GetText(768), (string)GetText(944), MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
                             {
@@ -419,6 +420,8 @@ namespace NavisworksExport
                         // the package write succeeded.
                         if (Directory.Exists(tempFolder))
                             Directory.Delete(tempFolder, true);
+                        if (!packaged)
+                            return false;
                     }
                     else
                     {
@@ -428,6 +431,7 @@ namespace NavisworksExport
                         }
                         if (Directory.Exists(tempFolder))
                             Directory.Delete(tempFolder, true);
+                        return false;
                     }
                     MessageBox.Show((string)GetText(2078), (string)GetText(2144));
                     result = true;

@@ -395,7 +395,8 @@ namespace ModelExport
 
                         if (System.IO.File.Exists(epicOutputPath1))
                         {
-                            if (AppendArchive(epicOutputPath1, paramFilePath))
+                            bool appended = AppendArchive(epicOutputPath1, paramFilePath);
+                            if (appended)
                             {
                                 if (MessageBox.Show(GetResourceString(768), GetResourceString(944), MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk) == System.Windows.Forms.DialogResult.Yes)
                                 {
@@ -407,6 +408,7 @@ namespace ModelExport
                                 MessageBox.Show(GetResourceString(1056));
                             }
                             if (Directory.Exists(epicOutputPath)) Directory.Delete(epicOutputPath, true);
+                            if (!appended) return false;
                         }
                         else
                         {
@@ -415,6 +417,7 @@ namespace ModelExport
                                 Process.Start(GetResourceString(1316));
                             }
                             if (Directory.Exists(epicOutputPath)) Directory.Delete(epicOutputPath, true);
+                            return false;
                         }
 
                         MessageBox.Show(GetResourceString(2078), GetResourceString(2144));

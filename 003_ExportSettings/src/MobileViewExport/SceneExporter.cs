@@ -355,7 +355,8 @@ namespace MobileViewExport
                         string exportedFile = Path.Combine(tempFolder, folderName + LookupText(756));
                         if (File.Exists(exportedFile))
                         {
-                            if (WriteOutputFile(exportedFile, targetPath))
+                            bool written = WriteOutputFile(exportedFile, targetPath);
+                            if (written)
                             {
                                 if (MessageBox.Show(LookupText(768), LookupText(944), MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk) == DialogResult.Yes)
                                 {
@@ -370,6 +371,10 @@ namespace MobileViewExport
                             {
                                 Directory.Delete(tempFolder, true);
                             }
+                            if (!written)
+                            {
+                                return false;
+                            }
                         }
                         else
                         {
@@ -381,6 +386,7 @@ namespace MobileViewExport
                             {
                                 Directory.Delete(tempFolder, true);
                             }
+                            return false;
                         }
                         MessageBox.Show(LookupText(2078), LookupText(2144));
                         return true;

@@ -396,6 +396,10 @@ namespace ModelExport
                         {
                             Directory.Delete(xtempPath, true);
                         }
+                        if (!status)
+                        {
+                            return false;
+                        }
                     }
                     else
                     {
@@ -409,6 +413,7 @@ namespace ModelExport
                         {
                             Directory.Delete(xtempPath, true);
                         }
+                        return false;
                     }
 
                     MessageBox.Show(GetResourceString(2078), GetResourceString(2144));

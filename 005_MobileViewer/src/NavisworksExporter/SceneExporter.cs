@@ -313,11 +313,12 @@ namespace NavisworksExporter
                     {
                         // The packaged file is expected inside the temp folder under the folder
                         // name plus a suffix. If it is absent, the other prompt is shown instead
-                        // of copying.
+                        // of copying, and the export returns false.
                         string creatorPath = Path.Combine(tempPath, tempFolderName + LookupString(756));
                         if (File.Exists(creatorPath))
                         {
-                            if (WriteOutputFile(creatorPath, targetPath))
+                            bool copied = WriteOutputFile(creatorPath, targetPath);
+                            if (copied)
                             {
                                 if (MessageBox.Show(LookupString(768), LookupString(944),
                                                MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
@@ -331,6 +332,8 @@ namespace NavisworksExporter
                             }
                             if (Directory.Exists(tempPath))
                                 Directory.Delete(tempPath, true);
+                            if (!copied)
+                                return false;
                         }
                         else
                         {
@@ -341,6 +344,7 @@ namespace NavisworksExporter
                             }
                             if (Directory.Exists(tempPath))
                                 Directory.Delete(tempPath, true);
+                            return false;
                         }
                         MessageBox.Show(LookupString(2078), LookupString(2144));
                         return true;
