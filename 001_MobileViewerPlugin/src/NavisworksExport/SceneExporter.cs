@@ -229,7 +229,7 @@ namespace NavisworksExport
                         {
                             try
                             {
-                                Directory.Delete(tempFolder);
+                                Directory.Delete(tempFolder, true);
                             }
                             catch
                             {
@@ -270,7 +270,7 @@ namespace NavisworksExport
                                     {
                                         try
                                         {
-                                            Directory.Delete(tempFolder);
+                                            Directory.Delete(tempFolder, true);
                                         }
                                         catch
                                         {

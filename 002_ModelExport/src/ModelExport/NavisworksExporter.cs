@@ -234,7 +234,7 @@ namespace ModelExport
                             {
                                 try
                                 {
-                                    Directory.Delete(epicOutputPath);
+                                    Directory.Delete(epicOutputPath, true);
                                 }
                                 catch
                                 {
@@ -272,7 +272,7 @@ namespace ModelExport
                                     {
                                         try
                                         {
-                                            Directory.Delete(epicOutputPath);
+                                            Directory.Delete(epicOutputPath, true);
                                         }
                                         catch
                                         {

@@ -211,7 +211,7 @@ namespace MobileViewExport
                             {
                                 try
                                 {
-                                    Directory.Delete(tempFolder);
+                                    Directory.Delete(tempFolder, true);
                                 }
                                 catch
                                 {
@@ -244,7 +244,7 @@ namespace MobileViewExport
                                     {
                                         try
                                         {
-                                            Directory.Delete(tempFolder);
+                                            Directory.Delete(tempFolder, true);
                                         }
                                         catch
                                         {

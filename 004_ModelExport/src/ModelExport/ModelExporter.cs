@@ -227,7 +227,7 @@ namespace ModelExport
                         {
                             try
                             {
-                                Directory.Delete(xtempPath);
+                                Directory.Delete(xtempPath, true);
                             }
                             catch { }
                         }
@@ -272,7 +272,7 @@ namespace ModelExport
                         {
                             try
                             {
-                                Directory.Delete(xtempPath);
+                                Directory.Delete(xtempPath, true);
                             }
                             catch { }
                         }

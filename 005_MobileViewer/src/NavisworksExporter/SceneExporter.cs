@@ -192,7 +192,7 @@ namespace NavisworksExporter
                         canceled = true;
                         MessageBox.Show(LookupString(2040), LookupString(1828));
                         if (Directory.Exists(tempPath))
-                            try { Directory.Delete(tempPath); }
+                            try { Directory.Delete(tempPath, true); }
                             catch { }
                         return false;
                     }
@@ -224,7 +224,7 @@ namespace NavisworksExporter
                             canceled = true;
                             MessageBox.Show(LookupString(2040), LookupString(1828));
                             if (Directory.Exists(tempPath))
-                                try { Directory.Delete(tempPath); }
+                                try { Directory.Delete(tempPath, true); }
                                 catch { }
                             return false;
                         }
