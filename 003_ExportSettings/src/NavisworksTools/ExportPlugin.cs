@@ -62,8 +62,8 @@ namespace NavisworksTools
 
         /// <summary>
         /// Runs the external converter on myDoc with output to myExportPath, after a license check.
-        /// The converter's "percent" lines drive the Navisworks progress bar. Any exception is
-        /// swallowed, so callers get no failure signal.
+        /// The converter's "percent" lines drive the Navisworks progress bar, which is ended on
+        /// every way out. Any exception is shown in a message box.
         /// </summary>
         private void RunExport(string myDoc, string myExportPath)
         {
@@ -73,13 +73,14 @@ namespace NavisworksTools
 
                 if (!IsLicenseValid(GetLicense()))
                 {
+                    FinishProgress();
                     ShowMessage(GetLocalizedText(268), GetLocalizedText(384));
                     return;
                 }
 
                 string argumentPrefix = (string)GetLocalizedText(1614);
 
-                Process process = new Process();
+                using Process process = new Process();
                 ProcessStartInfo startInfo = new ProcessStartInfo();
                 // The converter lives beside the folder that holds this assembly, in its parent
                 // directory. GetParentDirectory returns a DirectoryInfo that string.Concat turns
@@ -108,13 +109,14 @@ namespace NavisworksTools
                 SetProcessStartInfo(process, startInfo);
 
                 StartProcessInstance(process);
+                using StreamReader output = (StreamReader)GetStandardOutput(process);
 
                 // The read blocks until the converter writes a line, so cancellation is noticed
                 // only between output lines. The loop ends when the converter closes standard
                 // output.
-                while (!IsEndOfStream(GetStandardOutput(process)))
+                while (!IsEndOfStream(output))
                 {
-                    string line = (string)ReadLineFromReader(GetStandardOutput(process));
+                    string line = (string)ReadLineFromReader(output);
 
                     if (StringContains(line, GetLocalizedText(1770)))
                     {
@@ -136,19 +138,23 @@ namespace NavisworksTools
                         UpdateProgress(pro, mySize / 100.0);
                     }
 
-                    // After a cancel, the progress bar is closed and canceled is set before the
-                    // message box appears.
+                    // After a cancel, the converter is stopped, the progress bar is closed and
+                    // canceled is set before the message box appears.
                     if (IsProgressCanceled(pro))
                     {
+                        if (!process.HasExited) process.Kill();
                         FinishProgress();
                         canceled = true;
                         ShowMessage(GetLocalizedText(1792), GetLocalizedText(1828));
                         return;
                     }
                 }
+                FinishProgress();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                ShowMessageBox(e.Message);
+                FinishProgress();
             }
         }
 

@@ -69,11 +69,12 @@ namespace NavisworksExport
                 }
                 else
                 {
+                    Application.EndProgress();
                     MessageBox.Show(LookupString(268), LookupString(384));
                     return;
                 }
 
-                System.Diagnostics.Process detailsProcess = new Process();
+                using System.Diagnostics.Process detailsProcess = new Process();
                 detailsProcess.StartInfo = new ProcessStartInfo()
                 {
                     FileName = Directory.GetParent(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)) + LookupString(1690),
@@ -83,12 +84,13 @@ namespace NavisworksExport
                     CreateNoWindow = true
                 };
                 detailsProcess.Start();
+                using StreamReader output = detailsProcess.StandardOutput;
 
                 // Output is read line by line until the tool closes it, so cancel is noticed only
                 // after each line arrives.
-                while (!detailsProcess.StandardOutput.EndOfStream)
+                while (!output.EndOfStream)
                 {
-                    string progStr = detailsProcess.StandardOutput.ReadLine();
+                    string progStr = output.ReadLine();
 
                     if (progStr.Contains(LookupString(1770)))         // check it's a progress message
                     {
@@ -105,15 +107,21 @@ namespace NavisworksExport
 
                     if (progress.IsCanceled)
                     {
+                        if (!detailsProcess.HasExited) detailsProcess.Kill();
                         Application.EndProgress();
                         canceled = true;
                         MessageBox.Show(LookupString(1792), LookupString(1828));
-                        break;
+                        return;
                     }
                 }
+                Application.EndProgress();
             }
-            catch (System.Exception)
+            catch (System.Exception e)
             {
+                // A failure, such as a missing helper tool or a status line it cannot read, is
+                // shown and ends the progress bar.
+                MessageBox.Show(e.Message);
+                Application.EndProgress();
             }
 
         }

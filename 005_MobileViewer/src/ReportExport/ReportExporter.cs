@@ -53,11 +53,12 @@ namespace ReportExport
 				Progress progress = (Progress)Autodesk.Navisworks.Api.Application.BeginProgress((string)GetResourceString(1508).ToString(), (string)GetResourceString(1532).ToString());
 				if(!VWLicense.License().clo())
 				{
+					Autodesk.Navisworks.Api.Application.EndProgress();
 					System.Windows.Forms.MessageBox.Show((string)GetResourceString(268), (string)GetResourceString(384));
 					return;
 				}
 				string x=(string)GetResourceString(1614).ToString();
-				Process y = new Process();
+				using Process y = new Process();
 				y.StartInfo = new ProcessStartInfo(){
 					FileName=Directory.GetParent(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)) + (string)GetResourceString(1690).ToString(),
 					Arguments=string.Concat(new []{(string)x,(string)GetResourceString(1738).ToString(), (string)o,(string)GetResourceString(1746).ToString(), (string)s,(string)GetResourceString(1756).ToString(),false.ToString(),(string)GetResourceString(1764).ToString(),true.ToString()}),
@@ -66,7 +67,7 @@ namespace ReportExport
 					CreateNoWindow = true
 				};
 				y.Start();
-				StreamReader output=y.StandardOutput;
+				using StreamReader output=y.StandardOutput;
 				// Cancellation is checked only after each output line, so it waits while the
 				// converter prints nothing.
 				while(!output.EndOfStream)
@@ -85,15 +86,19 @@ namespace ReportExport
 					}
 					if(progress.IsCanceled)
 					{
+						if(!y.HasExited) y.Kill();
 						Autodesk.Navisworks.Api.Application.EndProgress();
 						isCanceled = true;
 						System.Windows.Forms.MessageBox.Show((string)GetResourceString(1792), (string)GetResourceString(1828));
 						return;
 					}
 				}
+				Autodesk.Navisworks.Api.Application.EndProgress();
 			}
-			catch(Exception)
+			catch(Exception e)
 			{
+				System.Windows.Forms.MessageBox.Show(e.Message);
+				Autodesk.Navisworks.Api.Application.EndProgress();
 			}			
 		}
 		
