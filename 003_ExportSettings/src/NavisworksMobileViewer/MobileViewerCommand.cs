@@ -39,7 +39,8 @@ namespace NavisworksMobileViewer
 
         public override int ExecuteCommand(string name, params string[] parameters)
         {
-            // Any exception from a command ends in one generic message, and 0 is always returned.
+            // Any exception from a command ends in one message, followed by the exception's own
+            // text, and 0 is always returned.
             try
             {
                 //Searching for the right command
@@ -65,9 +66,9 @@ namespace NavisworksMobileViewer
                 }
             }
 
-            catch (Exception)
+            catch (Exception ex)
             {
-                MessageBox.Show("Error Initializing \r\n");
+                MessageBox.Show("Error Initializing \r\n" + ex.Message);
             }
             return 0;
         }
