@@ -11,7 +11,6 @@ namespace Navisworks_MobileView
     public class tridata
     {
         public int[] Indices;
-        public int[] v { get { return Indices; } }
 
         /// <summary>
         /// Returns a new o × s vector; swapping the arguments flips its sign.

@@ -565,9 +565,9 @@ namespace ModelExport
                 tmplist0.Add(new float3((float)paramVMFace.vertices[i + 1].X, (float)paramVMFace.vertices[i + 1].Y, (float)paramVMFace.vertices[i + 1].Z));
                 tmplist0.Add(new float3((float)paramVMFace.vertices[i + 2].X, (float)paramVMFace.vertices[i + 2].Y, (float)paramVMFace.vertices[i + 2].Z));
                 tridata tmp = new tridata();
-                tmp.v[0] = i;
-                tmp.v[1] = i + 1;
-                tmp.v[2] = i + 2;
+                tmp.Indices[0] = i;
+                tmp.Indices[1] = i + 1;
+                tmp.Indices[2] = i + 2;
                 tmpTris.Add(tmp);
             }
 
@@ -599,22 +599,22 @@ namespace ModelExport
 
             foreach (var usable in tmpTris)
             {
-                if (tmpSwitchInd.ContainsKey(usable.v[0]))
+                if (tmpSwitchInd.ContainsKey(usable.Indices[0]))
                 {
-                    tmpSwitchInd.TryGetValue(usable.v[0], out tmpValue);
-                    usable.v[0] = tmpValue;
+                    tmpSwitchInd.TryGetValue(usable.Indices[0], out tmpValue);
+                    usable.Indices[0] = tmpValue;
                 }
 
-                if (tmpSwitchInd.ContainsKey(usable.v[1]))
+                if (tmpSwitchInd.ContainsKey(usable.Indices[1]))
                 {
-                    tmpSwitchInd.TryGetValue(usable.v[1], out tmpValue);
-                    usable.v[1] = tmpValue;
+                    tmpSwitchInd.TryGetValue(usable.Indices[1], out tmpValue);
+                    usable.Indices[1] = tmpValue;
                 }
 
-                if (tmpSwitchInd.ContainsKey(usable.v[2]))
+                if (tmpSwitchInd.ContainsKey(usable.Indices[2]))
                 {
-                    tmpSwitchInd.TryGetValue(usable.v[2], out tmpValue);
-                    usable.v[2] = tmpValue;
+                    tmpSwitchInd.TryGetValue(usable.Indices[2], out tmpValue);
+                    usable.Indices[2] = tmpValue;
                 }
             }
 
@@ -631,15 +631,15 @@ namespace ModelExport
             // which is dropped, so indices may hold fewer than vertices.Count entries.
             foreach (var usable in tmpTris)
             {
-                if (usable.v[0] == usable.v[1] || usable.v[1] == usable.v[2] || usable.v[2] == usable.v[0])
+                if (usable.Indices[0] == usable.Indices[1] || usable.Indices[1] == usable.Indices[2] || usable.Indices[2] == usable.Indices[0])
                 {
                     continue;
                 }
 
                 // Written indices are 1-based.
-                tmpFace.indices.Add(usable.v[0] + 1);
-                tmpFace.indices.Add(usable.v[1] + 1);
-                tmpFace.indices.Add(usable.v[2] + 1);
+                tmpFace.indices.Add(usable.Indices[0] + 1);
+                tmpFace.indices.Add(usable.Indices[1] + 1);
+                tmpFace.indices.Add(usable.Indices[2] + 1);
             }
 
             return tmpFace;

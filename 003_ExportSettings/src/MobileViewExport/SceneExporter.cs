@@ -522,9 +522,9 @@ namespace MobileViewExport
                 points.Add(new float3((float)source.vertices[i + 1].X, (float)source.vertices[i + 1].Y, (float)source.vertices[i + 1].Z));
                 points.Add(new float3((float)source.vertices[i + 2].X, (float)source.vertices[i + 2].Y, (float)source.vertices[i + 2].Z));
                 tridata triangle = new tridata();
-                triangle.v[0] = i;
-                triangle.v[1] = i + 1;
-                triangle.v[2] = i + 2;
+                triangle.Indices[0] = i;
+                triangle.Indices[1] = i + 1;
+                triangle.Indices[2] = i + 2;
                 triangles.Add(triangle);
             }
             Dictionary<float3, int> uniquePoints = new Dictionary<float3, int>(new Float3Comparer());
@@ -553,20 +553,20 @@ namespace MobileViewExport
             foreach (tridata triangle in triangles)
             {
                 int mapped;
-                if (remap.ContainsKey(triangle.v[0]))
+                if (remap.ContainsKey(triangle.Indices[0]))
                 {
-                    remap.TryGetValue(triangle.v[0], out mapped);
-                    triangle.v[0] = mapped;
+                    remap.TryGetValue(triangle.Indices[0], out mapped);
+                    triangle.Indices[0] = mapped;
                 }
-                if (remap.ContainsKey(triangle.v[1]))
+                if (remap.ContainsKey(triangle.Indices[1]))
                 {
-                    remap.TryGetValue(triangle.v[1], out mapped);
-                    triangle.v[1] = mapped;
+                    remap.TryGetValue(triangle.Indices[1], out mapped);
+                    triangle.Indices[1] = mapped;
                 }
-                if (remap.ContainsKey(triangle.v[2]))
+                if (remap.ContainsKey(triangle.Indices[2]))
                 {
-                    remap.TryGetValue(triangle.v[2], out mapped);
-                    triangle.v[2] = mapped;
+                    remap.TryGetValue(triangle.Indices[2], out mapped);
+                    triangle.Indices[2] = mapped;
                 }
             }
             // The vertex list must come out in the same order as the indices assigned above. The
@@ -579,14 +579,14 @@ namespace MobileViewExport
             foreach (tridata triangle in triangles)
             {
                 // After welding, a triangle with two equal corners has no area and is dropped.
-                if (triangle.v[0] == triangle.v[1] || triangle.v[1] == triangle.v[2] || triangle.v[2] == triangle.v[0])
+                if (triangle.Indices[0] == triangle.Indices[1] || triangle.Indices[1] == triangle.Indices[2] || triangle.Indices[2] == triangle.Indices[0])
                 {
                     continue;
                 }
                 // Indices are written 1-based, so triangle (0, 1, 2) becomes 1, 2, 3.
-                welded.indices.Add(triangle.v[0] + 1);
-                welded.indices.Add(triangle.v[1] + 1);
-                welded.indices.Add(triangle.v[2] + 1);
+                welded.indices.Add(triangle.Indices[0] + 1);
+                welded.indices.Add(triangle.Indices[1] + 1);
+                welded.indices.Add(triangle.Indices[2] + 1);
             }
             return welded;
         }

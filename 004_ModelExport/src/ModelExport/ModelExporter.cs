@@ -562,9 +562,9 @@ namespace ModelExport
 
                 tridata td = new tridata();
 
-                td.v[0] = i;
-                td.v[1] = i + 1;
-                td.v[2] = i + 2;
+                td.Indices[0] = i;
+                td.Indices[1] = i + 1;
+                td.Indices[2] = i + 2;
                 trilist.Add(td);
             }
 
@@ -601,17 +601,17 @@ namespace ModelExport
             foreach (tridata td in trilist)
             {
                 int newval;
-                if (newindexes.TryGetValue(td.v[0], out newval))
+                if (newindexes.TryGetValue(td.Indices[0], out newval))
                 {
-                    td.v[0] = newval;
+                    td.Indices[0] = newval;
                 }
-                if (newindexes.TryGetValue(td.v[1], out newval))
+                if (newindexes.TryGetValue(td.Indices[1], out newval))
                 {
-                    td.v[1] = newval;
+                    td.Indices[1] = newval;
                 }
-                if (newindexes.TryGetValue(td.v[2], out newval))
+                if (newindexes.TryGetValue(td.Indices[2], out newval))
                 {
-                    td.v[2] = newval;
+                    td.Indices[2] = newval;
                 }
             }
 
@@ -628,23 +628,23 @@ namespace ModelExport
             foreach (tridata td in trilist)
             {
                 // skip zero area triangles (degenerate)
-                if (td.v[0] == td.v[1])
+                if (td.Indices[0] == td.Indices[1])
                 {
                     continue;
                 }
-                if (td.v[1] == td.v[2])
+                if (td.Indices[1] == td.Indices[2])
                 {
                     continue;
                 }
-                if (td.v[2] == td.v[0])
+                if (td.Indices[2] == td.Indices[0])
                 {
                     continue;
                 }
 
                 // Indices are stored starting at 1, not 0.
-                newFace.indices.Add(td.v[0] + 1);
-                newFace.indices.Add(td.v[1] + 1);
-                newFace.indices.Add(td.v[2] + 1);
+                newFace.indices.Add(td.Indices[0] + 1);
+                newFace.indices.Add(td.Indices[1] + 1);
+                newFace.indices.Add(td.Indices[2] + 1);
             }
 
             return newFace;

@@ -479,9 +479,9 @@ namespace NavisworksExporter
                 v0.Add(new float3((float)part.vertices[i + 1].X, (float)part.vertices[i + 1].Y, (float)part.vertices[i + 1].Z));
                 v0.Add(new float3((float)part.vertices[i + 2].X, (float)part.vertices[i + 2].Y, (float)part.vertices[i + 2].Z));
                 tridata td = new tridata();
-                td.v[0] = i;
-                td.v[1] = i + 1;
-                td.v[2] = i + 2;
+                td.Indices[0] = i;
+                td.Indices[1] = i + 1;
+                td.Indices[2] = i + 2;
                 ts.Add(td);
             }
 
@@ -507,20 +507,20 @@ namespace NavisworksExporter
 
             foreach (tridata td in ts)
             {
-                if (trans.ContainsKey(td.v[0]))
+                if (trans.ContainsKey(td.Indices[0]))
                 {
-                    trans.TryGetValue(td.v[0], out j);
-                    td.v[0] = j;
+                    trans.TryGetValue(td.Indices[0], out j);
+                    td.Indices[0] = j;
                 }
-                if (trans.ContainsKey(td.v[1]))
+                if (trans.ContainsKey(td.Indices[1]))
                 {
-                    trans.TryGetValue(td.v[1], out j);
-                    td.v[1] = j;
+                    trans.TryGetValue(td.Indices[1], out j);
+                    td.Indices[1] = j;
                 }
-                if (trans.ContainsKey(td.v[2]))
+                if (trans.ContainsKey(td.Indices[2]))
                 {
-                    trans.TryGetValue(td.v[2], out j);
-                    td.v[2] = j;
+                    trans.TryGetValue(td.Indices[2], out j);
+                    td.Indices[2] = j;
                 }
             }
 
@@ -537,15 +537,15 @@ namespace NavisworksExporter
             {
                 // A triangle with two corners merged into the same vertex has no area and is not
                 // emitted.
-                if (td.v[0] != td.v[1])
+                if (td.Indices[0] != td.Indices[1])
                 {
-                    if (td.v[1] != td.v[2])
+                    if (td.Indices[1] != td.Indices[2])
                     {
-                        if (td.v[2] != td.v[0])
+                        if (td.Indices[2] != td.Indices[0])
                         {
-                            repl.indices.Add(td.v[0] + 1);
-                            repl.indices.Add(td.v[1] + 1);
-                            repl.indices.Add(td.v[2] + 1);
+                            repl.indices.Add(td.Indices[0] + 1);
+                            repl.indices.Add(td.Indices[1] + 1);
+                            repl.indices.Add(td.Indices[2] + 1);
                         }
                     }
                 }
