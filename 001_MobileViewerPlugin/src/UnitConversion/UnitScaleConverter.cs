@@ -126,7 +126,7 @@ namespace UnitConversion
 
 		// Settings units per centimetre.
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public double ResolveSettingsHashScale()
+		public double GetSettingsUnitScale()
 		{
 			this.scale = 1.0;
 			string unit = (string)GetSettingsUnit(GetCommonSettings());
@@ -236,7 +236,7 @@ namespace UnitConversion
 			// about 1.0.
 			string unit = (string)GetSettingsUnit(GetCommonSettings());
 			// Each factor here is 100 times the factor for the same lookup id in
-			// ResolveSettingsHashScale, for example 3.28084 against 0.032808399, because one is
+			// GetSettingsUnitScale, for example 3.28084 against 0.032808399, because one is
 			// per metre and the other per centimetre.
 			if (IsStringEqual(unit, GetLookupString(2688)))
 			{

@@ -179,7 +179,7 @@ namespace ExportSettings
 
         // Scale from centimetres to the active document's unit.
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public double GetDocumentUnitToInches()
+        public double GetCentimetresToDocumentUnit()
         {
             // Each factor here is the reciprocal of 100 times the GetDocumentUnitToMetres factor
             // for the same unit. For Feet, 1 / (0.3048 × 100) ≈ 0.032808399. An unlisted unit
@@ -231,8 +231,7 @@ namespace ExportSettings
         [MethodImpl(MethodImplOptions.NoInlining)]
         public double GetDocumentUnitToMetres()
         {
-            object obj = GetActiveDocument();
-            Units units = GetDocumentUnits(obj);
+            Units units = GetDocumentUnits(GetActiveDocument());
             // This switch must keep the same values as the switch in ResolveUnitScale, so a change
             // to one needs the same change to the other.
             switch (units)
@@ -289,11 +288,11 @@ namespace ExportSettings
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static Units GetDocumentUnits(object o)
+        internal static Units GetDocumentUnits(object document)
         {
             // Casting null to Document gives null, and reading Units then throws
             // NullReferenceException. Any other non-Document argument throws InvalidCastException.
-            return ((Document)o).Units;
+            return ((Document)document).Units;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -303,25 +302,25 @@ namespace ExportSettings
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetSettingsUnit(object o)
+        internal static object GetSettingsUnit(object settings)
         {
             // The caller casts this result to string. A non-string Unit therefore throws there,
             // while a null Unit matches no branch in the ladders.
-            return ((CommonSettings)o).Unit;
+            return ((CommonSettings)settings).Unit;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object ResolveStringById(int o)
+        internal static object ResolveStringById(int id)
         {
-            return StringResources.YBmAtAYaW(o);
+            return StringResources.YBmAtAYaW(id);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool StringEquals(object o, object s)
+        internal static bool StringEquals(object left, object right)
         {
             // This uses string ==, which is ordinal and case-sensitive and never throws on null.
             // Two nulls compare equal.
-            return (string)o == (string)s;
+            return (string)left == (string)right;
         }
     }
 }

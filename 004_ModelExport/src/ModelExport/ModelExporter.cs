@@ -92,7 +92,7 @@ namespace ModelExport
             // document units are converted to metres.
             if (ProductSettings.CommonSettings.getSettings.Unit != GetResourceString(1928))
             {
-                f_ToMeterCoef = new UnitConverter().GetDocumentToMetreScale();
+                f_ToMeterCoef = new UnitConverter().GetScaleFromSettings();
             }
 
             return Export(x_SaveFileDialog.FileName);

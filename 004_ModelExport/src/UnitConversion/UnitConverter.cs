@@ -19,7 +19,7 @@ namespace UnitConversion
         /// a model in inches with the branch that multiplies by 100 gives 0.0254 * 100 = 2.54.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public double GetDocumentToMetreScale()
+        public double GetScaleFromSettings()
         {
             this.scale = 1.0;
             // This needs an active document: with none, the cast yields null and reading Units
@@ -180,7 +180,7 @@ namespace UnitConversion
 
         /// <summary>
         /// Returns the factor from centimetres into the settings unit. Each branch is the matching
-        /// per-metre factor in GetDocumentToMetreScale divided by 100, for example 1000 / 100 = 10
+        /// per-metre factor in GetScaleFromSettings divided by 100, for example 1000 / 100 = 10
         /// and 3.28084 / 100 ≈ 0.032808399. Unrecognised settings values give one. Keep both tables
         /// in step when adding a unit.
         /// </summary>
@@ -275,7 +275,7 @@ namespace UnitConversion
                     if (AreStringsEqual(str, LookupText(2688)))
                     {
                         // This value has factor one because its per-metre factor in
-                        // GetDocumentToMetreScale is 100.
+                        // GetScaleFromSettings is 100.
                         this.scale = 1.0;
                         return this.scale;
                     }
@@ -291,7 +291,7 @@ namespace UnitConversion
         /// / 0.3048 / 100 ≈ 0.032808399. Model units not listed give one.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public double GetMetreToDocumentScale()
+        public double GetInverseDocumentScale()
         {
             this.scale = 1.0;
             switch (GetDocumentUnits(GetActiveDocument()))
@@ -349,11 +349,11 @@ namespace UnitConversion
 
         /// <summary>
         /// Returns metres per model unit, the same table as the first stage of
-        /// GetDocumentToMetreScale but without the settings unit applied. Keep the two tables
+        /// GetScaleFromSettings but without the settings unit applied. Keep the two tables
         /// identical.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public double GetInverseDocumentScale()
+        public double GetDocumentScale()
         {
             this.scale = 1.0;
             switch (GetDocumentUnits(GetActiveDocument()))
@@ -423,32 +423,32 @@ namespace UnitConversion
             Application.ActiveDocument;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static Units GetDocumentUnits(object o) => 
-            ((Document) o).Units;
+        internal static Units GetDocumentUnits(object document) => 
+            ((Document) document).Units;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object GetCommonSettings() => 
             CommonSettings.getSettings;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetSettingsUnit(object o) => 
-            ((CommonSettings) o).Unit;
+        internal static object GetSettingsUnit(object settings) => 
+            ((CommonSettings) settings).Unit;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static uint ComputeSettingsHash(object o) => 
-            Fnv1aHash.ComputeStringHash((string) o);
+        internal static uint ComputeSettingsHash(object unit) => 
+            Fnv1aHash.ComputeStringHash((string) unit);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object LookupText(int o) => 
-            StringResources.DBKNqdxcu(o);
+        internal static object LookupText(int id) => 
+            StringResources.DBKNqdxcu(id);
 
         /// <summary>
         /// Both operands are cast to string, so == compares contents ordinally and case-sensitively
         /// rather than by reference.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool AreStringsEqual(object o, object s) => 
-            ((string) o) == ((string) s);
+        internal static bool AreStringsEqual(object left, object right) => 
+            ((string) left) == ((string) right);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void RunStartupHook()

@@ -303,11 +303,11 @@ namespace UnitConversion
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static Autodesk.Navisworks.Api.Units GetDocumentUnits(object o)
+        internal static Autodesk.Navisworks.Api.Units GetDocumentUnits(object document)
         {
             // If the argument is null, reading Units throws NullReferenceException. A non-Document
             // argument throws InvalidCastException.
-            return ((Autodesk.Navisworks.Api.Document)o).Units;
+            return ((Autodesk.Navisworks.Api.Document)document).Units;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -317,23 +317,23 @@ namespace UnitConversion
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static object GetSettingsUnit(object o)
+        internal static object GetSettingsUnit(object settings)
         {
-            return ((ProductSettings.CommonSettings)o).Unit;
+            return ((ProductSettings.CommonSettings)settings).Unit;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static object GetResourceString(int o)
+        internal static object GetResourceString(int id)
         {
-            return ResourceNamespace.ResourceLookup.YARVIOICl(o);
+            return ResourceNamespace.ResourceLookup.YARVIOICl(id);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static bool StringEquals(object o, object s)
+        internal static bool StringEquals(object left, object right)
         {
             // Both casts throw InvalidCastException for non-string objects. Two nulls compare
             // equal.
-            return (string)o == (string)s;
+            return (string)left == (string)right;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
