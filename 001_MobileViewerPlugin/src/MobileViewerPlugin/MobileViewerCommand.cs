@@ -117,11 +117,11 @@ namespace MobileViewerPlugin
         {
             try
             {
-                string pluginstallfloder = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                string pluginInstallFolder = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 // The help page is looked for one folder above the add-in assembly. The constant
                 // is concatenated as-is rather than path-combined, so it must supply its own
                 // separator.
-                string filePath = System.IO.Directory.GetParent(pluginstallfloder).ToString() + ApplicationDataStrings.HTMLFILE;
+                string filePath = System.IO.Directory.GetParent(pluginInstallFolder).ToString() + ApplicationDataStrings.HTMLFILE;
                 if (!string.IsNullOrEmpty(filePath))
                     System.Diagnostics.Process.Start(filePath);
             }
@@ -134,9 +134,7 @@ namespace MobileViewerPlugin
         {
 
             // The ribbon tab is always available.
-            bool state2 = true;
-
-            return state2;
+            return true;
         }
         #endregion
 

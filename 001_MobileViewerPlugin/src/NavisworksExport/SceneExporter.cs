@@ -28,7 +28,7 @@ namespace NavisworksExport
         /// ShowExportDialog replaces it.
         /// </summary>
         private double objScale;
-        private NSEpicWriter.EpicWriter epicSettings;
+        private NSEpicWriter.EpicWriter epicWriter;
         /// <summary>
         /// Filled in the constructor and during export; keyed by InstanceHashCode so that each hash
         /// is exported only once.
@@ -93,14 +93,12 @@ namespace NavisworksExport
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool ExportScene(string fileName)
         {
-            string targetFile;
             string exportName;
             string tempFolder;
             bool result;
             Progress progress;
             Point3D vertexPoint;
             Matrix3D tmpMatrix;
-            targetFile = fileName;
             exportName = (string)GetText(634);
             tempFolder = Path.Combine(Path.GetTempPath(), exportName);
             // Leftovers from an earlier run are removed recursively so they cannot end up in this
@@ -117,14 +115,14 @@ namespace NavisworksExport
                 List<VMMaterial> materialList = new List<VMMaterial>();
                 // The clip box is taken once from a copy of the current viewpoint, and culling
                 // uses it for the whole run.
-                BoundingBox3D curBoundingBox = (BoundingBox3D)GetClipBox(GetClipPlanes(CreateViewpointCopy2(GetActiveView(activeDocument))));
-                object modelBox = activeDocument.GetBoundingBox(false);
+                BoundingBox3D curBoundingBox = (BoundingBox3D)GetClipBox(GetClipPlanes(CreateViewpointCopy(GetActiveView(activeDocument))));
+                BoundingBox3D modelBox = activeDocument.GetBoundingBox(false);
                 // Detailing is divided by 200 and applied to the surface area of the model box.
                 // Example: Detailing 10 gives 0.05, and a model box of area 4000 gives a threshold
                 // of 200, so items whose own box area is below 200 are not exported. Detailing 0
                 // disables the filter.
-                double pi = GetDetailing(GetCommonSettings()) / 200f;
-                double detail = ((BoundingBox3D)modelBox).SurfaceArea * pi;
+                double detailFactor = GetDetailing(GetCommonSettings()) / 200f;
+                double minimumArea = modelBox.SurfaceArea * detailFactor;
                 // num starts at 1 and also counts skipped descendants, so the progress fraction
                 // reaches 1 on the last item.
                 long num = 1;
@@ -146,7 +144,7 @@ namespace NavisworksExport
                 long totalCount = modelItems.Count();
                 ModelItem item = null;
                 int childCount = 0;
-                epicSettings = new NSEpicWriter.EpicWriter(tempFolder);
+                epicWriter = new NSEpicWriter.EpicWriter(tempFolder);
                 // i tracks the enumerator position: every MoveNext, including those in the skips
                 // below, is matched by an increment of i.
                 for (int i = 0; i < totalCount; i++)
@@ -172,13 +170,13 @@ namespace NavisworksExport
                     {
                         // A clip box whose Max is at the origin on all three axes is treated as no
                         // section box, so nothing is culled.
-                        if (((BoundingBox3D)curBoundingBox).Max.X != 0 ||
-                            ((BoundingBox3D)curBoundingBox).Max.Y != 0 ||
-                            ((BoundingBox3D)curBoundingBox).Max.Z != 0)
+                        if (curBoundingBox.Max.X != 0 ||
+                            curBoundingBox.Max.Y != 0 ||
+                            curBoundingBox.Max.Z != 0)
                         {
                             // An item whose box misses the clip box is dropped together with all
                             // its descendants.
-                            if (!((BoundingBox3D)curBoundingBox).Intersects((BoundingBox3D)item.BoundingBox()))
+                            if (!curBoundingBox.Intersects(item.BoundingBox()))
                             {
                                 childCount = item.Descendants.Count();
                                 i += childCount;
@@ -195,21 +193,21 @@ namespace NavisworksExport
                     // Name order: the item's display name, then the first child's name for an
                     // insert, then the class display name, then the class name.
                     string name = "";
-                    if (!string.IsNullOrEmpty((string)item.DisplayName))
+                    if (!string.IsNullOrEmpty(item.DisplayName))
                     {
-                        name = (string)item.DisplayName;
+                        name = item.DisplayName;
                     }
-                    else if (((ModelItem)item).IsInsert && ((ModelItem)item.Children.First) != null)
+                    else if (item.IsInsert && item.Children.First != null)
                     {
-                        name = (string)((ModelItem)item.Children.First).DisplayName;
+                        name = item.Children.First.DisplayName;
                     }
-                    else if (string.IsNullOrEmpty((string)item.DisplayName))
+                    else if (string.IsNullOrEmpty(item.DisplayName))
                     {
-                        name = (string)((string.IsNullOrEmpty(item.ClassDisplayName) ? item.ClassName : item.ClassDisplayName));
+                        name = string.IsNullOrEmpty(item.ClassDisplayName) ? item.ClassName : item.ClassDisplayName;
                     }
                     // Spaces become underscores, and a name that is still empty gets a resource
                     // text.
-                    name = (string)name.Replace(' ', '_');
+                    name = name.Replace(' ', '_');
                     if (string.IsNullOrEmpty(name))
                     {
                         name = (string)GetText(2028);
@@ -218,7 +216,7 @@ namespace NavisworksExport
                     // A group is opened for every visible, unculled item, with or without
                     // geometry. Its level is the number of ancestors, e.g. an item with two
                     // ancestors is written at level 2.
-                    epicSettings.begingroup(name, item.Ancestors.Count(), item.HasGeometry);
+                    epicWriter.begingroup(name, item.Ancestors.Count(), item.HasGeometry);
                     // Cancelling closes progress, informs the user and returns false. Any error
                     // from deleting the temp folder is swallowed so that this result still holds.
                     if (progress.IsCanceled)
@@ -255,7 +253,7 @@ namespace NavisworksExport
                         if (!instanceCache.ContainsKey(item.InstanceHashCode))
                         {
                             instanceCache.Add(item.InstanceHashCode, 1);
-                            if (pi != 0 && (((BoundingBox3D)item.BoundingBox()).SurfaceArea) < detail)
+                            if (detailFactor != 0 && item.BoundingBox().SurfaceArea < minimumArea)
                             {
                                 // the current object is not important enough to be streamed
                             }
@@ -376,7 +374,7 @@ namespace NavisworksExport
                                         // one. Example: at val 0.05 with percentDone 2, this part
                                         // and the next three each cause a write, until percentDone
                                         // reaches 6.
-                                        epicSettings.write(tempFolder, partList, objScale);
+                                        epicWriter.write(tempFolder, partList, objScale);
                                         partList.Clear();
                                         partList = new List<VMPart>();
                                         percentDone++;
@@ -388,10 +386,10 @@ namespace NavisworksExport
                 }
                 //residual parts if any
                 if (partList.Count > 0)
-                    epicSettings.write(tempFolder, partList, objScale);
+                    epicWriter.write(tempFolder, partList, objScale);
 
                 // The result of SaveScene decides between packaging and an error alert.
-                result = epicSettings.SaveScene(tempFolder);
+                result = epicWriter.SaveScene(tempFolder);
 
                 Autodesk.Navisworks.Api.Application.EndProgress();
                 if (result)
@@ -399,12 +397,12 @@ namespace NavisworksExport
                     // The package source is the writer's output, named after the export name plus
                     // a resource suffix. If that file is missing, the user gets a yes/no prompt
                     // instead of a package, and the run returns false.
-                    string mti = Path.Combine(tempFolder, (string)ConcatText(exportName, GetText(756)));
-                    if (File.Exists(mti))
+                    string scenePath = Path.Combine(tempFolder, (string)ConcatText(exportName, GetText(756)));
+                    if (File.Exists(scenePath))
                     {
                         // A failed package write shows an alert and returns false, without the
                         // final message.
-                        bool packaged = WritePackage(mti, targetFile);
+                        bool packaged = WritePackage(scenePath, fileName);
                         if (packaged)
                         {
                             if (MessageBox.Show((string)GetText(768), (string)GetText(944), MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
@@ -445,7 +443,7 @@ namespace NavisworksExport
             catch (Exception e)
             {
                 // Any exception shows its message, ends progress and returns false.
-                ShowAlert(e.Message.ToString());
+                ShowAlert(e.Message);
                 Application.EndProgress();
                 result = false;
             }
@@ -790,7 +788,7 @@ namespace NavisworksExport
             return ((Document)document).ActiveView;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object CreateViewpointCopy2(object view)
+        internal static object CreateViewpointCopy(object view)
         {
             return ((Autodesk.Navisworks.Api.View)view).CreateViewpointCopy();
         }
@@ -805,7 +803,7 @@ namespace NavisworksExport
             return ((Autodesk.Navisworks.Api.Interop.LcOaClipPlaneSet)clipPlanes).GetBox();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetBoundingBox2(object document, bool ignoreHidden)
+        internal static object GetDocumentBoundingBox(object document, bool ignoreHidden)
         {
             return ((Document)document).GetBoundingBox(ignoreHidden);
         }
@@ -970,7 +968,7 @@ namespace NavisworksExport
             Autodesk.Navisworks.Api.Application.EndProgress();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void DeleteDirectoryTree(object path)
+        internal static void DeleteEmptyDirectory(object path)
         {
             Directory.Delete((string)path);
         }
@@ -1021,7 +1019,7 @@ namespace NavisworksExport
             ((VMPartBase)part).Transformation = transformation;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void DisposeQuietly(object disposable)
+        internal static void DisposeObject(object disposable)
         {
             ((IDisposable)disposable).Dispose();
         }
@@ -1046,7 +1044,7 @@ namespace NavisworksExport
             return ((List<VMPart>)parts).Count;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool SaveScene2(object writer, object path)
+        internal static bool SaveScene(object writer, object path)
         {
             return ((NSEpicWriter.EpicWriter)writer).SaveScene((string)path);
         }
