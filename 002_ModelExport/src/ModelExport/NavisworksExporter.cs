@@ -98,9 +98,9 @@ namespace ModelExport
         {
             string tempFolderName = GetResourceString(634);
 
-            string tmepPath = System.IO.Path.GetTempPath();
+            string tempPath = System.IO.Path.GetTempPath();
 
-            string epicOutputPath = System.IO.Path.Combine(tmepPath, tempFolderName);
+            string epicOutputPath = System.IO.Path.Combine(tempPath, tempFolderName);
 
             // Clears output from a previous run so it is not packed into this archive.
             if ((System.IO.Directory.Exists(epicOutputPath)))
@@ -117,17 +117,17 @@ namespace ModelExport
                 List<VMModelContainer.VMPart> epicParts = new List<VMModelContainer.VMPart>();
 
                 List<VMModelContainer.VMMaterial> materialList = new List<VMModelContainer.VMMaterial>();
-                Autodesk.Navisworks.Api.BoundingBox3D sectionBox = (Autodesk.Navisworks.Api.BoundingBox3D)Autodesk.Navisworks.Api.Application.ActiveDocument.ActiveView.CreateViewpointCopy().InternalClipPlanes.GetBox();
+                Autodesk.Navisworks.Api.BoundingBox3D sectionBox = Autodesk.Navisworks.Api.Application.ActiveDocument.ActiveView.CreateViewpointCopy().InternalClipPlanes.GetBox();
 
-                object oState = Autodesk.Navisworks.Api.Application.ActiveDocument.GetBoundingBox(false);
+                Autodesk.Navisworks.Api.BoundingBox3D documentBox = Autodesk.Navisworks.Api.Application.ActiveDocument.GetBoundingBox(false);
 
                 // Size filter threshold = document box surface area × Detailing / 200. For
                 // example, Detailing 10 and area 500 give 25. Items whose own box area is under 25
                 // are not exported, and Detailing 0 exports everything.
-                double tmpBBox = ProductSettings.CommonSettings.getSettings.Detailing / 200f;
-                double tmpBBoxVal = ((Autodesk.Navisworks.Api.BoundingBox3D)oState).SurfaceArea * tmpBBox;
+                double detailFactor = ProductSettings.CommonSettings.getSettings.Detailing / 200f;
+                double minimumArea = documentBox.SurfaceArea * detailFactor;
 
-                uint apoFlag = 1;
+                uint nextFlushPercent = 1;
 
                 Autodesk.Navisworks.Api.ModelItemEnumerableCollection allitems = null;
 
@@ -142,7 +142,7 @@ namespace ModelExport
                     allitems = Autodesk.Navisworks.Api.Application.ActiveDocument.Models.RootItemDescendantsAndSelf;
                 }
                 IEnumerator<ModelItem> models = allitems.GetEnumerator();
-                long cntAll = (long)Enumerable.Count(allitems);
+                long cntAll = Enumerable.Count(allitems);
 
                 ModelItem currentModel = null;
 
@@ -258,7 +258,7 @@ namespace ModelExport
                         if (currentModel.HasGeometry && exportedHashes.ContainsKey((long)currentModel.InstanceHashCode) == false)
                         {
                             exportedHashes.Add((long)currentModel.InstanceHashCode, 1);
-                            if (tmpBBox == 0 || !(currentModel.BoundingBox().SurfaceArea < tmpBBoxVal))
+                            if (detailFactor == 0 || !(currentModel.BoundingBox().SurfaceArea < minimumArea))
                             {
                                 if (progress.IsCanceled)
                                 {
@@ -317,15 +317,15 @@ namespace ModelExport
 
                                     VMModelContainer.VMFace newVMFace = new VMFace();
 
-                                    PrimitiveFaceCollector fsdsf = new PrimitiveFaceCollector();
+                                    PrimitiveFaceCollector collector = new PrimitiveFaceCollector();
 
-                                    objFragment.GenerateSimplePrimitives(Autodesk.Navisworks.Api.Interop.ComApi.nwEVertexProperty.eNORMAL | Autodesk.Navisworks.Api.Interop.ComApi.nwEVertexProperty.eTEX_COORD, fsdsf);
+                                    objFragment.GenerateSimplePrimitives(Autodesk.Navisworks.Api.Interop.ComApi.nwEVertexProperty.eNORMAL | Autodesk.Navisworks.Api.Interop.ComApi.nwEVertexProperty.eTEX_COORD, collector);
 
                                     // A fragment with no vertices still adds a face carrying only
                                     // a transform and material.
-                                    if (fsdsf.Facedata.vertices.Count != 0)
+                                    if (collector.Facedata.vertices.Count != 0)
                                     {
-                                        newVMFace.vertices.AddRange(fsdsf.Facedata.vertices);
+                                        newVMFace.vertices.AddRange(collector.Facedata.vertices);
                                         newVMFace = new VMFace(ReindexFace(newVMFace));
                                     }
                                     newVMFace.Transformation = matrix3D;
@@ -356,18 +356,17 @@ namespace ModelExport
 
                                     // Flushes accumulated parts to the writer each time progress
                                     // reaches another whole percent. This bounds the memory held
-                                    // in epicParts. apoFlag rises by one per flush, so a jump of
+                                    // in epicParts. nextFlushPercent rises by one per flush, so a jump of
                                     // several percent flushes on each following part until it
                                     // catches up.
-                                    if (tmpProgress * 100d >= apoFlag)
+                                    if (tmpProgress * 100d >= nextFlushPercent)
                                     {
                                         epicWriter.write(epicOutputPath, epicParts, scale);
 
                                         epicParts.Clear();
-                                        epicParts = null;
                                         epicParts = new List<VMPart>();
 
-                                        apoFlag++;
+                                        nextFlushPercent++;
                                     }
                                 }
                             }
@@ -391,11 +390,11 @@ namespace ModelExport
                     {
                         // SaveScene is expected to leave the archive inside the output folder,
                         // named after that folder with ".EPICZIP".
-                        string epicOutputPath1 = System.IO.Path.Combine(epicOutputPath, tempFolderName + ".EPICZIP");
+                        string archivePath = System.IO.Path.Combine(epicOutputPath, tempFolderName + ".EPICZIP");
 
-                        if (System.IO.File.Exists(epicOutputPath1))
+                        if (System.IO.File.Exists(archivePath))
                         {
-                            bool appended = AppendArchive(epicOutputPath1, paramFilePath);
+                            bool appended = AppendArchive(archivePath, paramFilePath);
                             if (appended)
                             {
                                 if (MessageBox.Show(GetResourceString(768), GetResourceString(944), MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk) == System.Windows.Forms.DialogResult.Yes)
@@ -430,7 +429,7 @@ namespace ModelExport
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message.ToString());
+                MessageBox.Show(ex.Message);
                 Autodesk.Navisworks.Api.Application.EndProgress();
                 return false;
             }
@@ -441,11 +440,11 @@ namespace ModelExport
         void printVMPart(VMPart paramPart)
         {
             int cntIndex = 0;
-            System.Globalization.CultureInfo enUS = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+            System.Globalization.CultureInfo culture = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
             StreamWriter valueFile;
             StreamWriter idxFile;
 
-            enUS.NumberFormat.NumberDecimalSeparator = ".";
+            culture.NumberFormat.NumberDecimalSeparator = ".";
             valueFile = new StreamWriter(@"f:\distModels");
             idxFile = new StreamWriter(@"f:\distIdx");
 
@@ -472,9 +471,9 @@ namespace ModelExport
 
                                 // Scaled values pass through float so the output matches single
                                 // precision.
-                                tmpPoint.X = (double)(float)(tmpPoint.X * scale);
-                                tmpPoint.Y = (double)(float)(tmpPoint.Y * scale);
-                                tmpPoint.Z = (double)(float)(tmpPoint.Z * scale);
+                                tmpPoint.X = (float)(tmpPoint.X * scale);
+                                tmpPoint.Y = (float)(tmpPoint.Y * scale);
+                                tmpPoint.Z = (float)(tmpPoint.Z * scale);
 
                                 // The flip writes (x, z, −y). Accuracy 5 writes unrounded values,
                                 // and any other value rounds to that many decimals.
@@ -482,22 +481,22 @@ namespace ModelExport
                                 {
                                     if (ProductSettings.CommonSettings.getSettings.Accuracy != 5)
                                     {
-                                        valueFile.Write("value = " + Math.Round(tmpPoint.X, ProductSettings.CommonSettings.getSettings.Accuracy).ToString(enUS) + "," + Math.Round(tmpPoint.Z, ProductSettings.CommonSettings.getSettings.Accuracy).ToString(enUS) + "," + Math.Round(-tmpPoint.Y, ProductSettings.CommonSettings.getSettings.Accuracy).ToString(enUS));
+                                        valueFile.Write("value = " + Math.Round(tmpPoint.X, ProductSettings.CommonSettings.getSettings.Accuracy).ToString(culture) + "," + Math.Round(tmpPoint.Z, ProductSettings.CommonSettings.getSettings.Accuracy).ToString(culture) + "," + Math.Round(-tmpPoint.Y, ProductSettings.CommonSettings.getSettings.Accuracy).ToString(culture));
                                     }
                                     else
                                     {
-                                        valueFile.Write("value = " + tmpPoint.X.ToString(enUS) + "," + tmpPoint.Z.ToString(enUS) + "," + (-tmpPoint.Y).ToString(enUS));
+                                        valueFile.Write("value = " + tmpPoint.X.ToString(culture) + "," + tmpPoint.Z.ToString(culture) + "," + (-tmpPoint.Y).ToString(culture));
                                     }
                                 }
                                 else
                                 {
                                     if (ProductSettings.CommonSettings.getSettings.Accuracy != 5)
                                     {
-                                        valueFile.Write("value = " + Math.Round(tmpPoint.X, ProductSettings.CommonSettings.getSettings.Accuracy).ToString(enUS) + "," + Math.Round(tmpPoint.Y, ProductSettings.CommonSettings.getSettings.Accuracy).ToString(enUS) + "," + Math.Round(tmpPoint.Z, ProductSettings.CommonSettings.getSettings.Accuracy).ToString(enUS));
+                                        valueFile.Write("value = " + Math.Round(tmpPoint.X, ProductSettings.CommonSettings.getSettings.Accuracy).ToString(culture) + "," + Math.Round(tmpPoint.Y, ProductSettings.CommonSettings.getSettings.Accuracy).ToString(culture) + "," + Math.Round(tmpPoint.Z, ProductSettings.CommonSettings.getSettings.Accuracy).ToString(culture));
                                     }
                                     else
                                     {
-                                        valueFile.Write("value = " + tmpPoint.X.ToString(enUS) + "," + tmpPoint.Y.ToString(enUS) + "," + tmpPoint.Z.ToString(enUS));
+                                        valueFile.Write("value = " + tmpPoint.X.ToString(culture) + "," + tmpPoint.Y.ToString(culture) + "," + tmpPoint.Z.ToString(culture));
                                     }
                                 }
 
@@ -518,7 +517,7 @@ namespace ModelExport
                         {
                             for (int indice = 0; indice < item.indices.Count; indice = indice + 3)
                             {
-                                valueFile.Write(string.Format(enUS, "index = " + (item.indices[indice] + cntIndex) + "," + (item.indices[indice + 1] + cntIndex) + "," + (item.indices[indice + 2] + cntIndex)));
+                                valueFile.Write(string.Format(culture, "index = " + (item.indices[indice] + cntIndex) + "," + (item.indices[indice + 1] + cntIndex) + "," + (item.indices[indice + 2] + cntIndex)));
                             }
 
                             // Faces are concatenated, so each face's indices are offset by the
@@ -552,7 +551,7 @@ namespace ModelExport
 
             List<Point3D> tmpDatas = new List<Point3D>();
             List<tridata> tmpTris = new List<tridata>();
-            List<float3> tmplist0 = new List<float3>();
+            List<float3> points = new List<float3>();
 
             tmpFace.Transformation = paramVMFace.Transformation;
             tmpFace.materialIndex = paramVMFace.materialIndex;
@@ -561,9 +560,9 @@ namespace ModelExport
             // + 1 or i + 2 access throw.
             for (int i = 0; i < paramVMFace.vertices.Count; i = i + 3)
             {
-                tmplist0.Add(new float3((float)paramVMFace.vertices[i].X, (float)paramVMFace.vertices[i].Y, (float)paramVMFace.vertices[i].Z));
-                tmplist0.Add(new float3((float)paramVMFace.vertices[i + 1].X, (float)paramVMFace.vertices[i + 1].Y, (float)paramVMFace.vertices[i + 1].Z));
-                tmplist0.Add(new float3((float)paramVMFace.vertices[i + 2].X, (float)paramVMFace.vertices[i + 2].Y, (float)paramVMFace.vertices[i + 2].Z));
+                points.Add(new float3((float)paramVMFace.vertices[i].X, (float)paramVMFace.vertices[i].Y, (float)paramVMFace.vertices[i].Z));
+                points.Add(new float3((float)paramVMFace.vertices[i + 1].X, (float)paramVMFace.vertices[i + 1].Y, (float)paramVMFace.vertices[i + 1].Z));
+                points.Add(new float3((float)paramVMFace.vertices[i + 2].X, (float)paramVMFace.vertices[i + 2].Y, (float)paramVMFace.vertices[i + 2].Z));
                 tridata tmp = new tridata();
                 tmp.Indices[0] = i;
                 tmp.Indices[1] = i + 1;
@@ -579,11 +578,11 @@ namespace ModelExport
             // Gives each distinct position the next index in first-seen order. tmpSwitchInd
             // records only the corners whose index changes. For example, with A,B,A,C, index 2
             // maps to 0 and index 3 maps to 2. Index 0 and index 1 keep their own values.
-            for (int i = 0; i < tmplist0.Count; i++)
+            for (int i = 0; i < points.Count; i++)
             {
-                if (tmpIndice.ContainsKey(tmplist0[i]) == false)
+                if (tmpIndice.ContainsKey(points[i]) == false)
                 {
-                    tmpIndice.Add(tmplist0[i], nextIndex);
+                    tmpIndice.Add(points[i], nextIndex);
                     if (i != nextIndex)
                     {
                         tmpSwitchInd.Add(i, nextIndex);
@@ -592,29 +591,29 @@ namespace ModelExport
                 }
                 else
                 {
-                    tmpIndice.TryGetValue(tmplist0[i], out tmpValue);
+                    tmpIndice.TryGetValue(points[i], out tmpValue);
                     tmpSwitchInd.Add(i, tmpValue);
                 }
             }
 
-            foreach (var usable in tmpTris)
+            foreach (var triangle in tmpTris)
             {
-                if (tmpSwitchInd.ContainsKey(usable.Indices[0]))
+                if (tmpSwitchInd.ContainsKey(triangle.Indices[0]))
                 {
-                    tmpSwitchInd.TryGetValue(usable.Indices[0], out tmpValue);
-                    usable.Indices[0] = tmpValue;
+                    tmpSwitchInd.TryGetValue(triangle.Indices[0], out tmpValue);
+                    triangle.Indices[0] = tmpValue;
                 }
 
-                if (tmpSwitchInd.ContainsKey(usable.Indices[1]))
+                if (tmpSwitchInd.ContainsKey(triangle.Indices[1]))
                 {
-                    tmpSwitchInd.TryGetValue(usable.Indices[1], out tmpValue);
-                    usable.Indices[1] = tmpValue;
+                    tmpSwitchInd.TryGetValue(triangle.Indices[1], out tmpValue);
+                    triangle.Indices[1] = tmpValue;
                 }
 
-                if (tmpSwitchInd.ContainsKey(usable.Indices[2]))
+                if (tmpSwitchInd.ContainsKey(triangle.Indices[2]))
                 {
-                    tmpSwitchInd.TryGetValue(usable.Indices[2], out tmpValue);
-                    usable.Indices[2] = tmpValue;
+                    tmpSwitchInd.TryGetValue(triangle.Indices[2], out tmpValue);
+                    triangle.Indices[2] = tmpValue;
                 }
             }
 
@@ -629,23 +628,23 @@ namespace ModelExport
 
             // Merging can collapse a triangle. In the A,B,A example, (0,1,2) becomes (0,1,0),
             // which is dropped, so indices may hold fewer than vertices.Count entries.
-            foreach (var usable in tmpTris)
+            foreach (var triangle in tmpTris)
             {
-                if (usable.Indices[0] == usable.Indices[1] || usable.Indices[1] == usable.Indices[2] || usable.Indices[2] == usable.Indices[0])
+                if (triangle.Indices[0] == triangle.Indices[1] || triangle.Indices[1] == triangle.Indices[2] || triangle.Indices[2] == triangle.Indices[0])
                 {
                     continue;
                 }
 
                 // Written indices are 1-based.
-                tmpFace.indices.Add(usable.Indices[0] + 1);
-                tmpFace.indices.Add(usable.Indices[1] + 1);
-                tmpFace.indices.Add(usable.Indices[2] + 1);
+                tmpFace.indices.Add(triangle.Indices[0] + 1);
+                tmpFace.indices.Add(triangle.Indices[1] + 1);
+                tmpFace.indices.Add(triangle.Indices[2] + 1);
             }
 
             return tmpFace;
         }
 
-        static bool HashCodeProtector(object x, object y)
+        static bool Float3Equals(object x, object y)
         {
             // Exact float comparison. Coordinates are cast to float before this, so points that
             // differ only beyond float precision merge, and any real difference keeps them apart.
@@ -660,7 +659,7 @@ namespace ModelExport
         {
             public bool Equals(float3 x, float3 y)
             {
-                return HashCodeProtector(x, y);
+                return Float3Equals(x, y);
             }
 
             public int GetHashCode(float3 obj)
@@ -681,9 +680,9 @@ namespace ModelExport
                 // repeat. It is written before the archive bytes, so a reader of the output must
                 // skip 28 bytes before the archive begins. WriteAllText emits no byte order mark,
                 // so these ASCII characters are one byte each.
-                string x = new string(Enumerable.Repeat("1234567890ABCDEF", 28).Select(s => s[random.Next(s.Length)]).ToArray());
+                string header = new string(Enumerable.Repeat("1234567890ABCDEF", 28).Select(s => s[random.Next(s.Length)]).ToArray());
                 // Creates or truncates the target, then the archive is appended after the prefix.
-                System.IO.File.WriteAllText(targetPath, x);
+                System.IO.File.WriteAllText(targetPath, header);
                 using (var stream = new FileStream(targetPath, FileMode.Append, FileAccess.Write, FileShare.None))
                 using (var writer = new BinaryWriter(stream))
                 {

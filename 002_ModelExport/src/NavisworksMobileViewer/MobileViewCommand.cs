@@ -74,8 +74,8 @@ namespace NavisworksMobileViewer
 
                 else if(name == GetResourceString(68))
                 {
-                    Instructions ctm = new Instructions();
-                    ctm.ShowDialog();
+                    Instructions instructions = new Instructions();
+                    instructions.ShowDialog();
                 }
 
             }
