@@ -35,20 +35,20 @@ public class MeshFaceCollector : InwSimplePrimitivesCB
     /// </summary>
     public void Triangle(InwSimpleVertex v1, InwSimpleVertex v2, InwSimpleVertex v3)
     {
-        VMFace d = getdata(v1, v2, v3);
+        VMFace triangle = getdata(v1, v2, v3);
         // getdata gives null when a vertex cannot be read; that triangle is skipped.
-        if (d == null) return;
+        if (triangle == null) return;
 
-        Facedata.vertices.Add(new Point3D(d.vertices[0].X, d.vertices[0].Y, d.vertices[0].Z));
-        Facedata.vertices.Add(new Point3D(d.vertices[1].X, d.vertices[1].Y, d.vertices[1].Z));
-        Facedata.vertices.Add(new Point3D(d.vertices[2].X, d.vertices[2].Y, d.vertices[2].Z));
+        Facedata.vertices.Add(new Point3D(triangle.vertices[0].X, triangle.vertices[0].Y, triangle.vertices[0].Z));
+        Facedata.vertices.Add(new Point3D(triangle.vertices[1].X, triangle.vertices[1].Y, triangle.vertices[1].Z));
+        Facedata.vertices.Add(new Point3D(triangle.vertices[2].X, triangle.vertices[2].Y, triangle.vertices[2].Z));
 
         // With this setting off, no normals are added and the normals list stays empty.
         if (ProductSettings.CommonSettings.getSettings.Normals == true)
         {
-            Facedata.normals.Add(d.normals[0]);
-            Facedata.normals.Add(d.normals[1]);
-            Facedata.normals.Add(d.normals[2]);
+            Facedata.normals.Add(triangle.normals[0]);
+            Facedata.normals.Add(triangle.normals[1]);
+            Facedata.normals.Add(triangle.normals[2]);
         }
     }
 
@@ -60,7 +60,7 @@ public class MeshFaceCollector : InwSimplePrimitivesCB
     {
         try
         {
-            VMFace d = new VMFace();
+            VMFace face = new VMFace();
             Point3D vertex1;                                   Array va1 = (Array)v1.coord;         
             Point3D vertex2;                                   Array va2 = (Array)v2.coord;
             Point3D vertex3;                                   Array va3 = (Array)v3.coord;
@@ -76,9 +76,9 @@ public class MeshFaceCollector : InwSimplePrimitivesCB
                 normal2 = new Point3D(double.Parse(na2.GetValue(1).ToString()), double.Parse(na2.GetValue(2).ToString()), double.Parse(na2.GetValue(3).ToString()));
                 normal3 = new Point3D(double.Parse(na3.GetValue(1).ToString()), double.Parse(na3.GetValue(2).ToString()), double.Parse(na3.GetValue(3).ToString()));
                 
-                d.normals.Add(normal1);
-                d.normals.Add(normal2);
-                d.normals.Add(normal3);
+                face.normals.Add(normal1);
+                face.normals.Add(normal2);
+                face.normals.Add(normal3);
             }
 
             
@@ -88,11 +88,11 @@ public class MeshFaceCollector : InwSimplePrimitivesCB
             vertex2 = new Point3D(double.Parse(va2.GetValue(1).ToString()), double.Parse(va2.GetValue(2).ToString()), double.Parse(va2.GetValue(3).ToString()));
             vertex3 = new Point3D(double.Parse(va3.GetValue(1).ToString()), double.Parse(va3.GetValue(2).ToString()), double.Parse(va3.GetValue(3).ToString()));
 
-            d.vertices.Add(vertex1);
-            d.vertices.Add(vertex2);
-            d.vertices.Add(vertex3);
+            face.vertices.Add(vertex1);
+            face.vertices.Add(vertex2);
+            face.vertices.Add(vertex3);
 
-            return d;
+            return face;
         }
         catch
         {

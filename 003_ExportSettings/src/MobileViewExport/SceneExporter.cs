@@ -95,12 +95,10 @@ namespace MobileViewExport
 
         private bool CollectGeometry(string outputPath)
         {
-            string targetPath;
             string folderName;
             string tempFolder;
             bool canceled;
             Progress progress;
-            targetPath = outputPath;
             folderName = LookupText(634);
             tempFolder = Path.Combine(Path.GetTempPath(), folderName);
             // Removes output from an earlier run so that stale files are not packed with this
@@ -230,9 +228,9 @@ namespace MobileViewExport
                         // Each instance hash is exported at most once for the life of this
                         // exporter. The hash is recorded before the area test, so a small instance
                         // that is dropped is not reconsidered when it appears again.
-                        if (item.HasGeometry && !exportedInstances.ContainsKey((long)item.InstanceHashCode))
+                        if (item.HasGeometry && !exportedInstances.ContainsKey(item.InstanceHashCode))
                         {
-                            exportedInstances.Add((long)item.InstanceHashCode, 1);
+                            exportedInstances.Add(item.InstanceHashCode, 1);
                             if (detailFactor == 0.0 || !(item.BoundingBox().SurfaceArea < minimumArea))
                             {
                                 if (progress.IsCanceled)
@@ -288,9 +286,9 @@ namespace MobileViewExport
                                         // A fragment with no vertices is not welded, but the empty
                                         // face is still added and still counts toward
                                         // faceList.Count.
-                                        if (((VMFace)collector.Facedata).vertices.Count != 0)
+                                        if (collector.Facedata.vertices.Count != 0)
                                         {
-                                            face.vertices.AddRange(((VMFace)collector.Facedata).vertices);
+                                            face.vertices.AddRange(collector.Facedata.vertices);
                                             face = new VMFace(WeldFace(face));
                                         }
                                         face.Transformation = transformation;
@@ -355,7 +353,7 @@ namespace MobileViewExport
                         string exportedFile = Path.Combine(tempFolder, folderName + LookupText(756));
                         if (File.Exists(exportedFile))
                         {
-                            bool written = WriteOutputFile(exportedFile, targetPath);
+                            bool written = WriteOutputFile(exportedFile, outputPath);
                             if (written)
                             {
                                 if (MessageBox.Show(LookupText(768), LookupText(944), MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk) == DialogResult.Yes)
@@ -397,7 +395,7 @@ namespace MobileViewExport
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message.ToString());
+                MessageBox.Show(ex.Message);
                 Autodesk.Navisworks.Api.Application.EndProgress();
                 return false;
             }
@@ -468,7 +466,7 @@ namespace MobileViewExport
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show(string.Concat(LookupText(2450), ex.Message.ToString(), LookupText(2500)), LookupText(2592));
+                    MessageBox.Show(string.Concat(LookupText(2450), ex.Message, LookupText(2500)), LookupText(2592));
                 }
                 try
                 {
@@ -488,9 +486,9 @@ namespace MobileViewExport
                         vertexOffset += face.vertices.Count;
                     }
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    MessageBox.Show(string.Concat(LookupText(2638), ex2.Message.ToString(), LookupText(2500)), LookupText(2592));
+                    MessageBox.Show(string.Concat(LookupText(2638), ex.Message, LookupText(2500)), LookupText(2592));
                 }
             }
             geometryWriter.Close();
@@ -594,12 +592,12 @@ namespace MobileViewExport
         /// <summary>
         /// Replaces each face with its welded copy. The list keeps its length and order.
         /// </summary>
-        public void WeldPartFaces(ref VMPart o)
+        public void WeldPartFaces(ref VMPart part)
         {
-            for (int i = 0; i < o.faceList.Count; i++)
+            for (int i = 0; i < part.faceList.Count; i++)
             {
-                VMFace welded = WeldFace(o.faceList[i]);
-                o.faceList[i] = welded;
+                VMFace welded = WeldFace(part.faceList[i]);
+                part.faceList[i] = welded;
             }
         }
 

@@ -61,8 +61,8 @@ namespace NavisworksMobileViewer
                 else if(name == "ID_Button_Help")
                 {
                     
-                    UserInterface.Help helper = new UserInterface.Help(false);
-                    helper.ShowDialog(); //form with button help
+                    UserInterface.Help help = new UserInterface.Help(false);
+                    help.ShowDialog(); //form with button help
                 }
             }
 

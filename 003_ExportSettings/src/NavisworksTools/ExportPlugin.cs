@@ -61,15 +61,15 @@ namespace NavisworksTools
         }
 
         /// <summary>
-        /// Runs the external converter on myDoc with output to myExportPath, after a license check.
+        /// Runs the external converter on documentPath with output to exportPath, after a license check.
         /// The converter's "percent" lines drive the Navisworks progress bar, which is ended on
         /// every way out. Any exception is shown in a message box.
         /// </summary>
-        private void RunExport(string myDoc, string myExportPath)
+        private void RunExport(string documentPath, string exportPath)
         {
             try
             {
-                Autodesk.Navisworks.Api.Progress pro = (Autodesk.Navisworks.Api.Progress)BeginProgress(GetLocalizedText(1508), GetLocalizedText(1532));
+                Autodesk.Navisworks.Api.Progress progress = (Autodesk.Navisworks.Api.Progress)BeginProgress(GetLocalizedText(1508), GetLocalizedText(1532));
 
                 if (!IsLicenseValid(GetLicense()))
                 {
@@ -92,9 +92,9 @@ namespace NavisworksTools
                 string[] arguments = new string[9];
                 arguments[0] = argumentPrefix;
                 arguments[1] = (string)GetLocalizedText(1738);
-                arguments[2] = myDoc;
+                arguments[2] = documentPath;
                 arguments[3] = (string)GetLocalizedText(1746);
-                arguments[4] = myExportPath;
+                arguments[4] = exportPath;
                 arguments[5] = (string)GetLocalizedText(1756);
                 // bool.ToString gives "False", and "True" below.
                 arguments[6] = false.ToString();
@@ -128,19 +128,19 @@ namespace NavisworksTools
                         // so start is 6, length is 8 - 4 - 2 = 2, and the text is "42". If either
                         // character is missing, IndexOf gives -1, Substring throws, and the outer
                         // catch ends the export.
-                        object last = GetSubstring(line, colonIndex + 2, percentIndex - colonIndex - 2);
-                        int mySize = 0;
-                        // A percentage that does not parse leaves mySize at 0, so progress drops
+                        object percentText = GetSubstring(line, colonIndex + 2, percentIndex - colonIndex - 2);
+                        int percentage = 0;
+                        // A percentage that does not parse leaves percentage at 0, so progress drops
                         // to zero instead of throwing.
-                        int.TryParse((string)last, out mySize);
+                        int.TryParse((string)percentText, out percentage);
 
                         // Navisworks progress takes a fraction from 0 to 1, so 42 becomes 0.42.
-                        UpdateProgress(pro, mySize / 100.0);
+                        UpdateProgress(progress, percentage / 100.0);
                     }
 
                     // After a cancel, the converter is stopped, the progress bar is closed and
                     // canceled is set before the message box appears.
-                    if (IsProgressCanceled(pro))
+                    if (IsProgressCanceled(progress))
                     {
                         if (!process.HasExited) process.Kill();
                         FinishProgress();
