@@ -34,19 +34,19 @@ public class FaceCollector : InwSimplePrimitivesCB
      /// </summary>
      public void Triangle(InwSimpleVertex v1, InwSimpleVertex v2, InwSimpleVertex v3) 
      {
-        VMFace e = getdata(v1, v2, v3);
+        VMFace triangle = getdata(v1, v2, v3);
         // getdata gives null when a vertex cannot be read; that triangle is skipped.
-        if (e == null) return;
+        if (triangle == null) return;
 
-        Facedata.vertices.Add(new Point3D(e.vertices[0].X, e.vertices[0].Y, e.vertices[0].Z));
-        Facedata.vertices.Add(new Point3D(e.vertices[1].X, e.vertices[1].Y, e.vertices[1].Z));
-        Facedata.vertices.Add(new Point3D(e.vertices[2].X, e.vertices[2].Y, e.vertices[2].Z));
-        // Same setting as in getdata, so e.normals holds three entries whenever this branch runs.
+        Facedata.vertices.Add(new Point3D(triangle.vertices[0].X, triangle.vertices[0].Y, triangle.vertices[0].Z));
+        Facedata.vertices.Add(new Point3D(triangle.vertices[1].X, triangle.vertices[1].Y, triangle.vertices[1].Z));
+        Facedata.vertices.Add(new Point3D(triangle.vertices[2].X, triangle.vertices[2].Y, triangle.vertices[2].Z));
+        // Same setting as in getdata, so triangle.normals holds three entries whenever this branch runs.
         if(ProductSettings.CommonSettings.getSettings.Normals) 
         {
-            Facedata.normals.Add(e.normals[0]);
-            Facedata.normals.Add(e.normals[1]);
-            Facedata.normals.Add(e.normals[2]);
+            Facedata.normals.Add(triangle.normals[0]);
+            Facedata.normals.Add(triangle.normals[1]);
+            Facedata.normals.Add(triangle.normals[2]);
         }
      }
 
@@ -54,57 +54,57 @@ public class FaceCollector : InwSimplePrimitivesCB
     {
         try 
         {
-            VMFace f = new VMFace();
-            Point3D u;
-            Point3D v;
+            VMFace face = new VMFace();
+            Point3D normal;
+            Point3D vertex;
 
             // Indices 1 to 3 are read, so these arrays are expected to start at index 1; each
             // value is converted through its string form.
-            System.Array c = (System.Array)v1.coord;
-            v = new Point3D(double.Parse(c.GetValue(1).ToString()),
-                    double.Parse(c.GetValue(2).ToString()),
-                    double.Parse(c.GetValue(3).ToString()));
+            System.Array coords1 = (System.Array)v1.coord;
+            vertex = new Point3D(double.Parse(coords1.GetValue(1).ToString()),
+                    double.Parse(coords1.GetValue(2).ToString()),
+                    double.Parse(coords1.GetValue(3).ToString()));
 
-            f.vertices.Add(v);
+            face.vertices.Add(vertex);
 
-            System.Array a = (System.Array)v2.coord;
-            v = new Point3D(double.Parse(a.GetValue(1).ToString()),
-                    double.Parse(a.GetValue(2).ToString()),
-                    double.Parse(a.GetValue(3).ToString()));
+            System.Array coords2 = (System.Array)v2.coord;
+            vertex = new Point3D(double.Parse(coords2.GetValue(1).ToString()),
+                    double.Parse(coords2.GetValue(2).ToString()),
+                    double.Parse(coords2.GetValue(3).ToString()));
 
-            f.vertices.Add(v);
+            face.vertices.Add(vertex);
 
-            System.Array k = (System.Array)v3.coord;
-            v = new Point3D(double.Parse(k.GetValue(1).ToString()),
-                        double.Parse(k.GetValue(2).ToString()),
-                        double.Parse(k.GetValue(3).ToString()));
+            System.Array coords3 = (System.Array)v3.coord;
+            vertex = new Point3D(double.Parse(coords3.GetValue(1).ToString()),
+                        double.Parse(coords3.GetValue(2).ToString()),
+                        double.Parse(coords3.GetValue(3).ToString()));
 
-            f.vertices.Add(v);
+            face.vertices.Add(vertex);
             // Normals are gathered in the same corner order v1, v2, v3 as the points.
             if(ProductSettings.CommonSettings.getSettings.Normals) 
             {
-                System.Array g = (System.Array)v1.normal;
-                u = new Point3D(double.Parse(g.GetValue(1).ToString()),
-                        double.Parse(g.GetValue(2).ToString()),
-                        double.Parse(g.GetValue(3).ToString()));
+                System.Array normals1 = (System.Array)v1.normal;
+                normal = new Point3D(double.Parse(normals1.GetValue(1).ToString()),
+                        double.Parse(normals1.GetValue(2).ToString()),
+                        double.Parse(normals1.GetValue(3).ToString()));
 
-                f.normals.Add(u);
+                face.normals.Add(normal);
 
-                System.Array j = (System.Array)v2.normal;
-                u = new Point3D(double.Parse(j.GetValue(1).ToString()),
-                        double.Parse(j.GetValue(2).ToString()),
-                        double.Parse(j.GetValue(3).ToString()));
+                System.Array normals2 = (System.Array)v2.normal;
+                normal = new Point3D(double.Parse(normals2.GetValue(1).ToString()),
+                        double.Parse(normals2.GetValue(2).ToString()),
+                        double.Parse(normals2.GetValue(3).ToString()));
 
-                f.normals.Add(u);
+                face.normals.Add(normal);
 
-                System.Array t = (System.Array)v3.normal;
-                u = new Point3D(double.Parse(t.GetValue(1).ToString()),
-                        double.Parse(t.GetValue(2).ToString()),
-                        double.Parse(t.GetValue(3).ToString()));
+                System.Array normals3 = (System.Array)v3.normal;
+                normal = new Point3D(double.Parse(normals3.GetValue(1).ToString()),
+                        double.Parse(normals3.GetValue(2).ToString()),
+                        double.Parse(normals3.GetValue(3).ToString()));
 
-                f.normals.Add(u);
+                face.normals.Add(normal);
             }
-            return f;
+            return face;
         } catch (Exception) { }
         return null;
     } 

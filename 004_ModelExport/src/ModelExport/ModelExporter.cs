@@ -26,7 +26,7 @@ namespace ModelExport
         /// Factor applied to coordinates on write. It stays 1 unless the unit setting asks for
         /// conversion.
         /// </summary>
-        private double f_ToMeterCoef;
+        private double f_UnitScale;
 
         private EpicWriter f_EpicWriter;
 
@@ -45,7 +45,7 @@ namespace ModelExport
 
         public ModelExporter()
         {
-            f_ToMeterCoef = 1d;
+            f_UnitScale = 1d;
             f_ExportedInstances = new Dictionary<long, int>();
         }
 
@@ -89,10 +89,10 @@ namespace ModelExport
             }
 
             // The scale stays 1 when the unit setting matches the resource value. Otherwise
-            // document units are converted to metres.
+            // document units are converted to the settings unit.
             if (ProductSettings.CommonSettings.getSettings.Unit != GetResourceString(1928))
             {
-                f_ToMeterCoef = new UnitConverter().GetScaleFromSettings();
+                f_UnitScale = new UnitConverter().GetScaleFromSettings();
             }
 
             return Export(x_SaveFileDialog.FileName);
@@ -119,10 +119,10 @@ namespace ModelExport
 
                 BoundingBox3D l_sectionBoundigBox = Autodesk.Navisworks.Api.Application.ActiveDocument.ActiveView.CreateViewpointCopy().InternalClipPlanes.GetBox();
                 BoundingBox3D l_DocumentBounds = Autodesk.Navisworks.Api.Application.ActiveDocument.GetBoundingBox(false);
-                Double n_step = ProductSettings.CommonSettings.getSettings.Detailing / 200f;
-                Double progress = l_DocumentBounds.SurfaceArea * n_step;
-                long aLongInt = 1;
-                uint index = 1;
+                Double detailFactor = ProductSettings.CommonSettings.getSettings.Detailing / 200f;
+                Double minimumArea = l_DocumentBounds.SurfaceArea * detailFactor;
+                long processed = 1;
+                uint nextFlushPercent = 1;
 
                 ModelItemEnumerableCollection l_Items = null;
 
@@ -167,7 +167,7 @@ namespace ModelExport
                         {
                             l_EnumeratedItems.MoveNext();
                         }
-                        aLongInt += incrementTheIteratorFurther;
+                        processed += incrementTheIteratorFurther;
                         continue;
                     }
 
@@ -188,7 +188,7 @@ namespace ModelExport
                                 {
                                     l_EnumeratedItems.MoveNext();
                                 }
-                                aLongInt += incrementTheIteratorFurther;
+                                processed += incrementTheIteratorFurther;
                                 continue;
                             }
                         }
@@ -233,14 +233,15 @@ namespace ModelExport
                         }
                         return false;
                     }
-                    // Progress fraction. With 400 items and aLongInt at 100, p is 0.25. Skipped
-                    // subtrees push aLongInt forward, and p is capped at 1 before it is reported.
-                    Double p = aLongInt / (Double)itemCount;
-                    if (p <= 1)
+                    // Progress fraction. With 400 items and processed at 100, fraction is 0.25.
+                    // Skipped subtrees push processed forward, and fraction is capped at 1 before it
+                    // is reported.
+                    Double fraction = processed / (Double)itemCount;
+                    if (fraction <= 1)
                     {
-                        progressBar.Update(p);
+                        progressBar.Update(fraction);
                     }
-                    aLongInt++;
+                    processed++;
                     if (item.HasGeometry == false)
                         continue;
                     // The group has already been opened above, so an instance seen before still
@@ -257,7 +258,7 @@ namespace ModelExport
                     // Detailing / 200. For example, Detailing 10 gives 0.05, and a document area
                     // of 2000 gives a threshold of 100, so items whose box area is under 100 are
                     // skipped. A Detailing of 0 turns the filter off.
-                    if (n_step != 0 && item.BoundingBox().SurfaceArea < progress)
+                    if (detailFactor != 0 && item.BoundingBox().SurfaceArea < minimumArea)
                     {
                         continue;
                     }
@@ -287,7 +288,7 @@ namespace ModelExport
                         // The COM matrix array is indexed from 1, so entries 1 to 16 fill the
                         // Matrix3D row by row.
                         Array matrix = (Array)fragment.GetLocalToWorldMatrix().Matrix;
-                        Matrix3D mm = new Matrix3D(
+                        Matrix3D transformation = new Matrix3D(
                             (double)matrix.GetValue(1), (double)matrix.GetValue(2), (double)matrix.GetValue(3), (double)matrix.GetValue(4),
                             (double)matrix.GetValue(5), (double)matrix.GetValue(6), (double)matrix.GetValue(7), (double)matrix.GetValue(8),
                             (double)matrix.GetValue(9), (double)matrix.GetValue(10), (double)matrix.GetValue(11), (double)matrix.GetValue(12),
@@ -321,7 +322,7 @@ namespace ModelExport
                             newFace = new VMFace(DeduplicateFace(newFace));
                         }
 
-                        newFace.Transformation = mm;
+                        newFace.Transformation = transformation;
                         // materialIndex is the position of the first entry in L_VMMaterials that
                         // equals this material, whether it was added just now or earlier.
                         newFace.materialIndex = L_VMMaterials.IndexOf(partmaterial);
@@ -348,22 +349,23 @@ namespace ModelExport
                             }
                         }
 
-                        // Parts are written in batches, one each time p passes another whole
-                        // percent. When index is 1, the first flush happens once p reaches 0.01.
+                        // Parts are written in batches, one each time fraction passes another
+                        // whole percent. When nextFlushPercent is 1, the first flush happens once
+                        // fraction reaches 0.01.
                         // The remaining parts are written after the loop.
-                        if (p * 100 >= index)
+                        if (fraction * 100 >= nextFlushPercent)
                         {
-                            f_EpicWriter.write(xtempPath, L_VMParts, f_ToMeterCoef);
+                            f_EpicWriter.write(xtempPath, L_VMParts, f_UnitScale);
                             L_VMParts.Clear();
                             L_VMParts = new List<VMPart>();
-                            index++;
+                            nextFlushPercent++;
                         }
                     }
                 }
 
                 if (L_VMParts.Count > 0)
                 {
-                    f_EpicWriter.write(xtempPath, L_VMParts, f_ToMeterCoef);
+                    f_EpicWriter.write(xtempPath, L_VMParts, f_UnitScale);
                 }
 
                 // Progress ends only after the scene is saved, so the bar stays up through the
@@ -428,7 +430,7 @@ namespace ModelExport
             {
                 // Any failure during export shows its message, ends the progress bar and reports
                 // false.
-                MessageBox.Show(pEx.Message.ToString());
+                MessageBox.Show(pEx.Message);
                 Autodesk.Navisworks.Api.Application.EndProgress();
 
                 return false;
@@ -460,9 +462,9 @@ namespace ModelExport
                                 Point3D point = vertex;
                                 Matrix3D transformation = face.Transformation;
                                 point = transformation.Transform(point);
-                                point.X = (float)(point.X * f_ToMeterCoef);
-                                point.Y = (float)(point.Y * f_ToMeterCoef);
-                                point.Z = (float)(point.Z * f_ToMeterCoef);
+                                point.X = (float)(point.X * f_UnitScale);
+                                point.Y = (float)(point.Y * f_UnitScale);
+                                point.Z = (float)(point.Z * f_UnitScale);
 
                                 // An accuracy of 5 writes the coordinates unrounded. Any other
                                 // value rounds them to that many decimals.
@@ -545,7 +547,7 @@ namespace ModelExport
 
             List<Point3D> vertslist = new List<Point3D>();
             List<tridata> trilist = new List<tridata>();
-            List<float3> uniquever = new List<float3>();
+            List<float3> points = new List<float3>();
 
             newFace.Transformation = r_oldFace.Transformation;
             newFace.materialIndex = r_oldFace.materialIndex;
@@ -556,9 +558,9 @@ namespace ModelExport
             {
                 // Coordinates are narrowed to float before comparison. Points that become equal
                 // after narrowing are merged.
-                uniquever.Add(new float3((float)r_oldFace.vertices[i].X, (float)r_oldFace.vertices[i].Y, (float)r_oldFace.vertices[i].Z));
-                uniquever.Add(new float3((float)r_oldFace.vertices[i + 1].X, (float)r_oldFace.vertices[i + 1].Y, (float)r_oldFace.vertices[i + 1].Z));
-                uniquever.Add(new float3((float)r_oldFace.vertices[i + 2].X, (float)r_oldFace.vertices[i + 2].Y, (float)r_oldFace.vertices[i + 2].Z));
+                points.Add(new float3((float)r_oldFace.vertices[i].X, (float)r_oldFace.vertices[i].Y, (float)r_oldFace.vertices[i].Z));
+                points.Add(new float3((float)r_oldFace.vertices[i + 1].X, (float)r_oldFace.vertices[i + 1].Y, (float)r_oldFace.vertices[i + 1].Z));
+                points.Add(new float3((float)r_oldFace.vertices[i + 2].X, (float)r_oldFace.vertices[i + 2].Y, (float)r_oldFace.vertices[i + 2].Z));
 
                 tridata td = new tridata();
 
@@ -572,20 +574,20 @@ namespace ModelExport
             Dictionary<int, int> newindexes = new Dictionary<int, int>();
 
             int num = 0;
-            for (int i = 0; i < uniquever.Count; i++)
+            for (int i = 0; i < points.Count; i++)
             {
-                if (vertdict.ContainsKey(uniquever[i]))
+                if (vertdict.ContainsKey(points[i]))
                 {
-                    int hh;
+                    int existingIndex;
 
-                    vertdict.TryGetValue(uniquever[i], out hh);
+                    vertdict.TryGetValue(points[i], out existingIndex);
 
-                    newindexes.Add(i, hh);
+                    newindexes.Add(i, existingIndex);
 
                     continue;
                 }
 
-                vertdict.Add(uniquever[i], num);
+                vertdict.Add(points[i], num);
 
                 // newindexes holds only the positions whose index changes. A first occurrence
                 // whose index is still its original position gets no entry and keeps its old value
@@ -670,7 +672,7 @@ namespace ModelExport
                 // string, followed by the scene bytes unchanged. Any I/O failure returns false.
                 byte[] content = File.ReadAllBytes(r_SourcePath);
                 IEnumerable<string> repeated = Enumerable.Repeat(GetResourceString(1380), 28);
-                string header = new string(repeated.Select(ad => ad[s_Random.Next(ad.Length)]).ToArray());
+                string header = new string(repeated.Select(chars => chars[s_Random.Next(chars.Length)]).ToArray());
                 // WriteAllText creates or overwrites the target. The append below then adds the
                 // content after the header.
                 File.WriteAllText(r_TargetPath, header);
@@ -696,18 +698,18 @@ namespace ModelExport
 
         public class Float3Comparer : IEqualityComparer<float3>
         {
-            public bool Equals(float3 o, float3 s)
+            public bool Equals(float3 first, float3 second)
             {
-                return ModelExporter.AreEqual(o, s);
+                return ModelExporter.AreEqual(first, second);
             }
 
             /// <summary>
             /// The hash is the truncated sum of the coordinates. Equal points always hash the same,
             /// while nearby points share a bucket and are told apart by AreEqual.
             /// </summary>
-            public int GetHashCode(float3 o)
+            public int GetHashCode(float3 value)
             {
-                return (int)(o.x + o.y + o.z);
+                return (int)(value.x + value.y + value.z);
             }
         }
     }

@@ -12,7 +12,7 @@ namespace NavisworksExport
     internal class ReportExporter
     {
         bool canceled;
-        double splitPath;
+        double scale;
         object state;
         static Random random = new Random();
 
@@ -25,12 +25,12 @@ namespace NavisworksExport
         /// Returns false on any read or write failure; the destination may then be left partly
         /// written.
         /// </summary>
-        private bool ZipSource(string sourcePath, string destinationArchiveFileName)
+        private bool WriteWithHeader(string sourcePath, string destinationArchiveFileName)
         {
-            byte[] zipFile = null;
+            byte[] content = null;
             try
             {
-                zipFile = File.ReadAllBytes(sourcePath);
+                content = File.ReadAllBytes(sourcePath);
                 // Builds a 28-character header by picking each character at random from the
                 // looked-up string.
                 string header = new string(Enumerable.Repeat(LookupString(1380), 28).Select(s => s[Convert
@@ -38,11 +38,11 @@ namespace NavisworksExport
                 File.WriteAllText(destinationArchiveFileName, header);
                 // Append keeps the header written above, so the output is the header followed by
                 // the unchanged source bytes.
-                using (FileStream zipToOpen = new FileStream(destinationArchiveFileName,FileMode.Append, FileAccess.Write, FileShare.None))
+                using (FileStream stream = new FileStream(destinationArchiveFileName,FileMode.Append, FileAccess.Write, FileShare.None))
                 {
-                    using (BinaryWriter zipFileS = new BinaryWriter(zipToOpen))
+                    using (BinaryWriter writer = new BinaryWriter(stream))
                     {
-                        zipFileS.Write(zipFile);
+                        writer.Write(content);
                     }
                 }
                 return true;
@@ -55,7 +55,7 @@ namespace NavisworksExport
         {
         }
 
-        private void CountZipFileEntries(string archiveFileName, string tempFolder)
+        private void RunExport(string archiveFileName, string tempFolder)
         {
             try
             {
@@ -74,8 +74,8 @@ namespace NavisworksExport
                     return;
                 }
 
-                using System.Diagnostics.Process detailsProcess = new Process();
-                detailsProcess.StartInfo = new ProcessStartInfo()
+                using System.Diagnostics.Process process = new Process();
+                process.StartInfo = new ProcessStartInfo()
                 {
                     FileName = Directory.GetParent(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)) + LookupString(1690),
                     Arguments = licenseArgument + LookupString(1738) + archiveFileName + LookupString(1746) + tempFolder + LookupString(1756) + false.ToString() + LookupString(1764) + true.ToString(),
@@ -83,8 +83,8 @@ namespace NavisworksExport
                     RedirectStandardOutput = true,
                     CreateNoWindow = true
                 };
-                detailsProcess.Start();
-                using StreamReader output = detailsProcess.StandardOutput;
+                process.Start();
+                using StreamReader output = process.StandardOutput;
 
                 // Output is read line by line until the tool closes it, so cancel is noticed only
                 // after each line arrives.
@@ -107,7 +107,7 @@ namespace NavisworksExport
 
                     if (progress.IsCanceled)
                     {
-                        if (!detailsProcess.HasExited) detailsProcess.Kill();
+                        if (!process.HasExited) process.Kill();
                         Application.EndProgress();
                         canceled = true;
                         MessageBox.Show(LookupString(1792), LookupString(1828));
@@ -128,7 +128,7 @@ namespace NavisworksExport
 
         public ReportExporter()
         {
-            splitPath = 1;
+            scale = 1;
         }
     }
 }

@@ -61,11 +61,11 @@ namespace NavisworksMobileViewer
         public override CommandState CanExecuteCommand(string name)
         {
             // Every button stays visible and enabled whatever model is open.
-            CommandState s = new CommandState();
-            s.IsVisible = true;
-            s.IsEnabled = true;
-            s.IsChecked = false;
-            return s;
+            CommandState state = new CommandState();
+            state.IsVisible = true;
+            state.IsEnabled = true;
+            state.IsChecked = false;
+            return state;
         }
 
         public override bool TryShowCommandHelp(string name)
