@@ -41,20 +41,20 @@ public class FaceCollector : InwSimplePrimitivesCB
     /// </summary>
     public void Triangle(InwSimpleVertex v1, InwSimpleVertex v2, InwSimpleVertex v3)
     {
-        VMFace normalize;
-        normalize = getdata(v1,v2,v3);
+        VMFace triangle;
+        triangle = getdata(v1,v2,v3);
         // getdata gives null when a vertex cannot be read; that triangle is skipped.
-        if (normalize == null) return;
+        if (triangle == null) return;
 
-        facedata.vertices.Add(new Point3D(normalize.vertices[0].X, normalize.vertices[0].Y, normalize.vertices[0].Z));
-        facedata.vertices.Add(new Point3D(normalize.vertices[1].X, normalize.vertices[1].Y, normalize.vertices[1].Z));
-        facedata.vertices.Add(new Point3D(normalize.vertices[2].X, normalize.vertices[2].Y, normalize.vertices[2].Z));
+        facedata.vertices.Add(new Point3D(triangle.vertices[0].X, triangle.vertices[0].Y, triangle.vertices[0].Z));
+        facedata.vertices.Add(new Point3D(triangle.vertices[1].X, triangle.vertices[1].Y, triangle.vertices[1].Z));
+        facedata.vertices.Add(new Point3D(triangle.vertices[2].X, triangle.vertices[2].Y, triangle.vertices[2].Z));
 
         if (CommonSettings.getSettings.Normals)
         {
-            facedata.normals.Add(normalize.normals[0]);
-            facedata.normals.Add(normalize.normals[1]);
-            facedata.normals.Add(normalize.normals[2]);
+            facedata.normals.Add(triangle.normals[0]);
+            facedata.normals.Add(triangle.normals[1]);
+            facedata.normals.Add(triangle.normals[2]);
         }
     }
 
@@ -66,41 +66,41 @@ public class FaceCollector : InwSimplePrimitivesCB
     {
         try
         {
-            Point3D local1 = default(Point3D), normal = default(Point3D);
+            Point3D vertex = default(Point3D), normal = default(Point3D);
 
-            VMFace viewmodel = new VMFace();
+            VMFace face = new VMFace();
 
             // Elements 1 to 3 of the coord array are read as X, Y and Z.
-            var bary1var = (System.Array)v1.coord;
-            local1 = new Point3D(Double.Parse(bary1var.GetValue(1).ToString()), Double.Parse(bary1var.GetValue(2).ToString()), Double.Parse(bary1var.GetValue(3).ToString()));
-            viewmodel.vertices.Add(local1);
+            var coords = (System.Array)v1.coord;
+            vertex = new Point3D(Double.Parse(coords.GetValue(1).ToString()), Double.Parse(coords.GetValue(2).ToString()), Double.Parse(coords.GetValue(3).ToString()));
+            face.vertices.Add(vertex);
 
-            bary1var = (System.Array)v2.coord;
-            local1 = new Point3D(Double.Parse(bary1var.GetValue(1).ToString()), Double.Parse(bary1var.GetValue(2).ToString()), Double.Parse(bary1var.GetValue(3).ToString()));
-            viewmodel.vertices.Add(local1);
+            coords = (System.Array)v2.coord;
+            vertex = new Point3D(Double.Parse(coords.GetValue(1).ToString()), Double.Parse(coords.GetValue(2).ToString()), Double.Parse(coords.GetValue(3).ToString()));
+            face.vertices.Add(vertex);
 
-            bary1var = (System.Array)v3.coord;
-            local1 = new Point3D(Double.Parse(bary1var.GetValue(1).ToString()), Double.Parse(bary1var.GetValue(2).ToString()), Double.Parse(bary1var.GetValue(3).ToString()));
-            viewmodel.vertices.Add(local1);
+            coords = (System.Array)v3.coord;
+            vertex = new Point3D(Double.Parse(coords.GetValue(1).ToString()), Double.Parse(coords.GetValue(2).ToString()), Double.Parse(coords.GetValue(3).ToString()));
+            face.vertices.Add(vertex);
 
             if (CommonSettings.getSettings.Normals)
             {
                 // Normals are read in the same vertex order as the coordinates, so index i of both
                 // lists refers to one vertex.
-                var x1 = (System.Array)v1.normal;
-                normal = new Point3D(Double.Parse(x1.GetValue(1).ToString()), Double.Parse(x1.GetValue(2).ToString()), Double.Parse(x1.GetValue(3).ToString()));
-                viewmodel.normals.Add(normal);
+                var normals = (System.Array)v1.normal;
+                normal = new Point3D(Double.Parse(normals.GetValue(1).ToString()), Double.Parse(normals.GetValue(2).ToString()), Double.Parse(normals.GetValue(3).ToString()));
+                face.normals.Add(normal);
 
-                x1 = (System.Array)v2.normal;
-                normal = new Point3D(Double.Parse(x1.GetValue(1).ToString()), Double.Parse(x1.GetValue(2).ToString()), Double.Parse(x1.GetValue(3).ToString()));
-                viewmodel.normals.Add(normal);
+                normals = (System.Array)v2.normal;
+                normal = new Point3D(Double.Parse(normals.GetValue(1).ToString()), Double.Parse(normals.GetValue(2).ToString()), Double.Parse(normals.GetValue(3).ToString()));
+                face.normals.Add(normal);
 
-                x1 = (System.Array)v3.normal;
-                normal = new Point3D(Double.Parse(x1.GetValue(1).ToString()), Double.Parse(x1.GetValue(2).ToString()), Double.Parse(x1.GetValue(3).ToString()));
-                viewmodel.normals.Add(normal);
+                normals = (System.Array)v3.normal;
+                normal = new Point3D(Double.Parse(normals.GetValue(1).ToString()), Double.Parse(normals.GetValue(2).ToString()), Double.Parse(normals.GetValue(3).ToString()));
+                face.normals.Add(normal);
             }
 
-            return viewmodel;
+            return face;
         }
         catch(Exception)
         {

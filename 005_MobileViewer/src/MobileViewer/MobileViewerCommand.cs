@@ -93,14 +93,14 @@ namespace MobileViewer
             {
                 // The manual is looked up one folder above the assembly's folder. For example, an
                 // assembly in C:\P\Mobile\ gives C:\P\Users_Manual_v1.pdf.
-                string homePaths = Directory.GetParent(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)).ToString();
-                string homepath = homePaths + @"\Users_Manual_v1.pdf";
+                string parentFolder = Directory.GetParent(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)).ToString();
+                string helpPath = parentFolder + @"\Users_Manual_v1.pdf";
 
-                if (!string.IsNullOrEmpty(homepath))
+                if (!string.IsNullOrEmpty(helpPath))
                 {
                     // Process.Start opens the PDF with its associated program. Failures such as a
                     // missing file are swallowed, and true is still returned.
-                    Process.Start(homepath);
+                    Process.Start(helpPath);
                 }
             }
             catch

@@ -23,15 +23,15 @@ namespace NavisworksExporter
     internal class SceneExporter
     {
         double scale;
-        Object writer;
-        Dictionary<long, int> dict;
+        EpicWriter writer;
+        Dictionary<long, int> exportedInstances;
 
         static Random rnd = new Random();
 
         public SceneExporter()
         {
             scale = 1.0;
-            dict = new Dictionary<long, int>();
+            exportedInstances = new Dictionary<long, int>();
         }
 
         private static string LookupString(int id)
@@ -85,7 +85,6 @@ namespace NavisworksExporter
 
         private bool ExportScene(string fileName)
         {
-            string targetPath = fileName;
             string tempFolderName = LookupString(634);
             string tempPath = Path.Combine(Path.GetTempPath(), tempFolderName);
             // A leftover temp folder from an earlier run is removed first so its files are not
@@ -107,28 +106,28 @@ namespace NavisworksExporter
                 double minArea = modelBox.SurfaceArea * detail;
                 long counter = 1;
 
-                uint v = 1;
-                ModelItemEnumerableCollection sel = null;
+                uint nextFlushPercent = 1;
+                ModelItemEnumerableCollection items = null;
                 // The selection is exported only when its first item is visible; otherwise the
                 // whole model is walked.
                 if (Autodesk.Navisworks.Api.Application.ActiveDocument.CurrentSelection.SelectedItems.Count > 0 && Autodesk.Navisworks.Api.Application.ActiveDocument.CurrentSelection.SelectedItems[0].IsHidden == false)
-                    sel = Autodesk.Navisworks.Api.Application.ActiveDocument.CurrentSelection.SelectedItems.DescendantsAndSelf;
+                    items = Autodesk.Navisworks.Api.Application.ActiveDocument.CurrentSelection.SelectedItems.DescendantsAndSelf;
                 else
-                    sel = Autodesk.Navisworks.Api.Application.ActiveDocument.Models.RootItemDescendantsAndSelf;
-                IEnumerator<ModelItem> ie = sel.GetEnumerator();
+                    items = Autodesk.Navisworks.Api.Application.ActiveDocument.Models.RootItemDescendantsAndSelf;
+                IEnumerator<ModelItem> enumerator = items.GetEnumerator();
 
                 // total is counted up front so the loop can run by index and report progress as
                 // counter/total.
-                long total = sel.Count();
+                long total = items.Count();
                 ModelItem item = null;
-                int loopst = 0;
+                int skipCount = 0;
 
                 writer = new EpicWriter(tempPath);
 
                 for (int index = 0; index < total; index++)
                 {
-                    ie.MoveNext();
-                    item = ie.Current;
+                    enumerator.MoveNext();
+                    item = enumerator.Current;
 
                     if (item.IsHidden == true)
                     {
@@ -137,11 +136,11 @@ namespace NavisworksExporter
                         // over the whole hidden subtree. index and counter move by the same
                         // amount, so the loop bound and the progress stay in step with the
                         // enumerator.
-                        loopst = item.Descendants.Count();
-                        index += loopst;
-                        for (int skipped = 0; skipped < loopst; skipped++)
-                            ie.MoveNext();
-                        counter += loopst;
+                        skipCount = item.Descendants.Count();
+                        index += skipCount;
+                        for (int skipped = 0; skipped < skipCount; skipped++)
+                            enumerator.MoveNext();
+                        counter += skipCount;
                         continue;
                     }
 
@@ -153,11 +152,11 @@ namespace NavisworksExporter
                         {
                             if (!clipBox.Intersects(item.BoundingBox()))
                             {
-                                loopst = item.Descendants.Count();
-                                index += loopst;
-                                for (int skipped = 0; skipped < loopst; skipped++)
-                                    ie.MoveNext();
-                                counter += loopst;
+                                skipCount = item.Descendants.Count();
+                                index += skipCount;
+                                for (int skipped = 0; skipped < skipCount; skipped++)
+                                    enumerator.MoveNext();
+                                counter += skipCount;
                                 continue;
                             }
                         }
@@ -184,7 +183,7 @@ namespace NavisworksExporter
                     {
                         itemName = LookupString(2028);
                     }
-                    ((EpicWriter)writer).begingroup(itemName, item.Ancestors.Count(), item.HasGeometry);
+                    writer.begingroup(itemName, item.Ancestors.Count(), item.HasGeometry);
 
                     if (progressBar.IsCanceled)
                     {
@@ -208,9 +207,9 @@ namespace NavisworksExporter
                     // references to the same geometry are written only once. The key is recorded
                     // before the size test, so an item dropped for being small is not tried again
                     // later.
-                    if (item.HasGeometry && !dict.ContainsKey(item.InstanceHashCode))
+                    if (item.HasGeometry && !exportedInstances.ContainsKey(item.InstanceHashCode))
                     {
-                        dict.Add(item.InstanceHashCode, 1);
+                        exportedInstances.Add(item.InstanceHashCode, 1);
 
                         // A Detailing of 0 turns the size filter off. Otherwise, with Detailing
                         // 10, detail is 0.05 and a model box surface area of 2000 gives minArea
@@ -229,25 +228,25 @@ namespace NavisworksExporter
                             return false;
                         }
 
-                        InwOaPath oPath = (InwOaPath)ComApiBridge.ToInwOaPath(item);
+                        InwOaPath oPath = ComApiBridge.ToInwOaPath(item);
                         VMPart part = new VMPart(itemName);
                         foreach (InwOaFragment3 fragment in oPath.Fragments())
                         {
                             InwOaPath3 path = (InwOaPath3)fragment.path;
-                            Array OAFlist = (Array)fragment.GetLocalToWorldMatrix().Matrix;
+                            Array matrixValues = (Array)fragment.GetLocalToWorldMatrix().Matrix;
                             // The matrix array is read from index 1 through 16, so it is treated
                             // as one-based. Its sixteen values fill Matrix3D in M11..M44 order.
-                            Matrix3D matrix = new Matrix3D((double)OAFlist.GetValue(1), (double)OAFlist.GetValue(2), (double)OAFlist.GetValue(3), (double)OAFlist.GetValue(4), (double)OAFlist.GetValue(5), (double)OAFlist.GetValue(6), (double)OAFlist.GetValue(7), (double)OAFlist.GetValue(8), (double)OAFlist.GetValue(9), (double)OAFlist.GetValue(10), (double)OAFlist.GetValue(11), (double)OAFlist.GetValue(12), (double)OAFlist.GetValue(13), (double)OAFlist.GetValue(14), (double)OAFlist.GetValue(15), (double)OAFlist.GetValue(16));
+                            Matrix3D matrix = new Matrix3D((double)matrixValues.GetValue(1), (double)matrixValues.GetValue(2), (double)matrixValues.GetValue(3), (double)matrixValues.GetValue(4), (double)matrixValues.GetValue(5), (double)matrixValues.GetValue(6), (double)matrixValues.GetValue(7), (double)matrixValues.GetValue(8), (double)matrixValues.GetValue(9), (double)matrixValues.GetValue(10), (double)matrixValues.GetValue(11), (double)matrixValues.GetValue(12), (double)matrixValues.GetValue(13), (double)matrixValues.GetValue(14), (double)matrixValues.GetValue(15), (double)matrixValues.GetValue(16));
 
                             Array appearance = (Array)fragment.Appearance;
 
                             // The value at index 14 becomes alpha as 1 minus itself for all four
                             // colours. For example, 0.25 gives alpha 0.75.
-                            float k16 = (float)appearance.GetValue(14);
-                            var ambientColor = new VMColor((float)appearance.GetValue(1), (float)appearance.GetValue(2), (float)appearance.GetValue(3), 1 - k16);
-                            var diffuseColor = new VMColor((float)appearance.GetValue(4), (float)appearance.GetValue(5), (float)appearance.GetValue(6), 1 - k16);
-                            var specularColor = new VMColor((float)appearance.GetValue(7), (float)appearance.GetValue(8), (float)appearance.GetValue(9), 1 - k16);
-                            var emissiveColor = new VMColor((float)appearance.GetValue(10), (float)appearance.GetValue(11), (float)appearance.GetValue(12), 1 - k16);
+                            float transparency = (float)appearance.GetValue(14);
+                            var ambientColor = new VMColor((float)appearance.GetValue(1), (float)appearance.GetValue(2), (float)appearance.GetValue(3), 1 - transparency);
+                            var diffuseColor = new VMColor((float)appearance.GetValue(4), (float)appearance.GetValue(5), (float)appearance.GetValue(6), 1 - transparency);
+                            var specularColor = new VMColor((float)appearance.GetValue(7), (float)appearance.GetValue(8), (float)appearance.GetValue(9), 1 - transparency);
+                            var emissiveColor = new VMColor((float)appearance.GetValue(10), (float)appearance.GetValue(11), (float)appearance.GetValue(12), 1 - transparency);
 
                             VMMaterial material = new VMMaterial(diffuseColor, ambientColor, specularColor, emissiveColor);
                             // Equal materials are stored once. materialIndex below is the position
@@ -289,14 +288,14 @@ namespace NavisworksExporter
                                 }
                             }
                             // A batch is flushed each time progress reaches another whole percent,
-                            // starting at 1%. v rises by one per flush, so a jump of several
-                            // percent is caught up over later parts.
-                            if (percent * 100 >= v)
+                            // starting at 1%. nextFlushPercent rises by one per flush, so a jump of
+                            // several percent is caught up over later parts.
+                            if (percent * 100 >= nextFlushPercent)
                             {
-                                ((EpicWriter)writer).write(tempPath, parts, scale);
+                                writer.write(tempPath, parts, scale);
                                 parts.Clear();
                                 parts = new List<VMPart>();
-                                v++;
+                                nextFlushPercent++;
                             }
                         }
                     }
@@ -304,8 +303,8 @@ namespace NavisworksExporter
                 // Parts collected since the last percent flush are written here, before the scene
                 // is saved.
                 if (parts.Count > 0)
-                    ((EpicWriter)writer).write(tempPath, parts, scale);
-                bool result = ((EpicWriter)writer).SaveScene(tempPath);
+                    writer.write(tempPath, parts, scale);
+                bool result = writer.SaveScene(tempPath);
                 if (!canceled)
                 {
                     Autodesk.Navisworks.Api.Application.EndProgress();
@@ -314,10 +313,10 @@ namespace NavisworksExporter
                         // The packaged file is expected inside the temp folder under the folder
                         // name plus a suffix. If it is absent, the other prompt is shown instead
                         // of copying, and the export returns false.
-                        string creatorPath = Path.Combine(tempPath, tempFolderName + LookupString(756));
-                        if (File.Exists(creatorPath))
+                        string scenePath = Path.Combine(tempPath, tempFolderName + LookupString(756));
+                        if (File.Exists(scenePath))
                         {
-                            bool copied = WriteOutputFile(creatorPath, targetPath);
+                            bool copied = WriteOutputFile(scenePath, fileName);
                             if (copied)
                             {
                                 if (MessageBox.Show(LookupString(768), LookupString(944),
@@ -448,92 +447,92 @@ namespace NavisworksExporter
             secondFile.Close();
         }
 
-        private static bool AreEqual(Object o, Object s)
+        private static bool AreEqual(float3 first, float3 second)
         {
             // Comparison is exact on the float values, so only bit-equal coordinates match.
-            return ((((float3)o).x == ((float3)s).x) && (((float3)o).y == ((float3)s).y) && (((float3)o).z == ((float3)s).z));
+            return first.x == second.x && first.y == second.y && first.z == second.z;
         }
 
         /// <summary>
-        /// Expects part.vertices as a flat triangle list whose count is a multiple of 3. Corners
+        /// Expects face.vertices as a flat triangle list whose count is a multiple of 3. Corners
         /// are cast to float, so doubles that round to the same float merge. Example: triangles
-        /// (A,B,C),(C,B,D) give unique A,B,C,D as 0..3 and trans {3→2, 4→1, 5→3}. The output
+        /// (A,B,C),(C,B,D) give unique A,B,C,D as 0..3 and remap {3→2, 4→1, 5→3}. The output
         /// indices are then 1,2,3,3,2,4, one-based.
         /// </summary>
-        public VMFace RebuildFace(VMFace part)
+        public VMFace RebuildFace(VMFace face)
         {
-            VMFace repl = new VMFace();
+            VMFace rebuilt = new VMFace();
 
-            List<Point3D> v2 = new List<Point3D>();
-            List<tridata> ts = new List<tridata>();
-            List<float3> v0 = new List<float3>();
+            List<Point3D> rebuiltVertices = new List<Point3D>();
+            List<tridata> triangles = new List<tridata>();
+            List<float3> points = new List<float3>();
 
-            repl.Transformation = part.Transformation;
-            repl.materialIndex = part.materialIndex;
+            rebuilt.Transformation = face.Transformation;
+            rebuilt.materialIndex = face.materialIndex;
 
             int i, j, k;
 
-            for (i = 0; i < part.vertices.Count; i += 3)
+            for (i = 0; i < face.vertices.Count; i += 3)
             {
-                v0.Add(new float3((float)part.vertices[i].X, (float)part.vertices[i].Y, (float)part.vertices[i].Z));
-                v0.Add(new float3((float)part.vertices[i + 1].X, (float)part.vertices[i + 1].Y, (float)part.vertices[i + 1].Z));
-                v0.Add(new float3((float)part.vertices[i + 2].X, (float)part.vertices[i + 2].Y, (float)part.vertices[i + 2].Z));
+                points.Add(new float3((float)face.vertices[i].X, (float)face.vertices[i].Y, (float)face.vertices[i].Z));
+                points.Add(new float3((float)face.vertices[i + 1].X, (float)face.vertices[i + 1].Y, (float)face.vertices[i + 1].Z));
+                points.Add(new float3((float)face.vertices[i + 2].X, (float)face.vertices[i + 2].Y, (float)face.vertices[i + 2].Z));
                 tridata td = new tridata();
                 td.Indices[0] = i;
                 td.Indices[1] = i + 1;
                 td.Indices[2] = i + 2;
-                ts.Add(td);
+                triangles.Add(td);
             }
 
-            Dictionary<float3, int> dict = new Dictionary<float3, int>(new Float3Comparer());
-            Dictionary<int, int> trans = new Dictionary<int, int>();
+            Dictionary<float3, int> uniquePoints = new Dictionary<float3, int>(new Float3Comparer());
+            Dictionary<int, int> remap = new Dictionary<int, int>();
 
             k = 0;
-            for (i = 0; i < v0.Count; i++)
+            for (i = 0; i < points.Count; i++)
             {
-                if (dict.ContainsKey(v0[i]))
+                if (uniquePoints.ContainsKey(points[i]))
                 {
-                    dict.TryGetValue(v0[i], out j);
-                    trans.Add(i, j);
+                    uniquePoints.TryGetValue(points[i], out j);
+                    remap.Add(i, j);
                 }
                 else
                 {
-                    dict.Add(v0[i], k);
+                    uniquePoints.Add(points[i], k);
                     if (i != k)
-                        trans.Add(i, k);
+                        remap.Add(i, k);
                     k++;
                 }
             }
 
-            foreach (tridata td in ts)
+            foreach (tridata td in triangles)
             {
-                if (trans.ContainsKey(td.Indices[0]))
+                if (remap.ContainsKey(td.Indices[0]))
                 {
-                    trans.TryGetValue(td.Indices[0], out j);
+                    remap.TryGetValue(td.Indices[0], out j);
                     td.Indices[0] = j;
                 }
-                if (trans.ContainsKey(td.Indices[1]))
+                if (remap.ContainsKey(td.Indices[1]))
                 {
-                    trans.TryGetValue(td.Indices[1], out j);
+                    remap.TryGetValue(td.Indices[1], out j);
                     td.Indices[1] = j;
                 }
-                if (trans.ContainsKey(td.Indices[2]))
+                if (remap.ContainsKey(td.Indices[2]))
                 {
-                    trans.TryGetValue(td.Indices[2], out j);
+                    remap.TryGetValue(td.Indices[2], out j);
                     td.Indices[2] = j;
                 }
             }
 
-            repl.vertices = v2;
-            // Output vertex positions must match the k values given in dict. Entries are only ever
-            // added and never removed, and the indices assume enumeration follows that insertion
-            // order.
-            foreach (KeyValuePair<float3, int> kvp in dict)
+            rebuilt.vertices = rebuiltVertices;
+            // Output vertex positions must match the k values given in uniquePoints. Entries are
+            // only ever added and never removed, and the indices assume enumeration follows that
+            // insertion order.
+            foreach (KeyValuePair<float3, int> kvp in uniquePoints)
             {
-                repl.vertices.Add(new Point3D(kvp.Key.x, kvp.Key.y, kvp.Key.z));
+                rebuilt.vertices.Add(new Point3D(kvp.Key.x, kvp.Key.y, kvp.Key.z));
             }
 
-            foreach (tridata td in ts)
+            foreach (tridata td in triangles)
             {
                 // A triangle with two corners merged into the same vertex has no area and is not
                 // emitted.
@@ -543,14 +542,14 @@ namespace NavisworksExporter
                     {
                         if (td.Indices[2] != td.Indices[0])
                         {
-                            repl.indices.Add(td.Indices[0] + 1);
-                            repl.indices.Add(td.Indices[1] + 1);
-                            repl.indices.Add(td.Indices[2] + 1);
+                            rebuilt.indices.Add(td.Indices[0] + 1);
+                            rebuilt.indices.Add(td.Indices[1] + 1);
+                            rebuilt.indices.Add(td.Indices[2] + 1);
                         }
                     }
                 }
             }
-            return repl;
+            return rebuilt;
         }
 
         public void RebuildFaces(ref VMPart part)

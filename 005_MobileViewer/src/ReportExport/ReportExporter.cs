@@ -21,21 +21,21 @@ namespace ReportExport
 		}
 		
 		/// <summary>
-		/// Writes 28 random characters as a text header to s, overwriting it, then appends o's
-		/// bytes unchanged. Any failure returns false.
+		/// Writes 28 random characters as a text header to targetPath, overwriting it, then appends
+		/// sourcePath's bytes unchanged. Any failure returns false.
 		/// </summary>
-		private bool WriteWithHeader(string o,string s)
+		private bool WriteWithHeader(string sourcePath,string targetPath)
 		{
 			try
 			{
-				byte[] v = File.ReadAllBytes(o);
+				byte[] content = File.ReadAllBytes(sourcePath);
 				// Repeats one resource string 28 times and takes one character at a random
 				// position from each copy.
-				string x=new string(Enumerable.Repeat((string)GetResourceString(1380).ToString(), 28).Select(a=>a[random.Next(a.Length)]).ToArray());
-				File.WriteAllText(s, x);
-				using(FileStream z = new FileStream(s, FileMode.Append, FileAccess.Write, FileShare.None))
-				using(BinaryWriter ai = new BinaryWriter(z))
-				ai.Write(v);
+				string header=new string(Enumerable.Repeat((string)GetResourceString(1380), 28).Select(a=>a[random.Next(a.Length)]).ToArray());
+				File.WriteAllText(targetPath, header);
+				using(FileStream stream = new FileStream(targetPath, FileMode.Append, FileAccess.Write, FileShare.None))
+				using(BinaryWriter writer = new BinaryWriter(stream))
+				writer.Write(content);
 				return true;				
 			}
 			catch
@@ -46,47 +46,47 @@ namespace ReportExport
 		}
 		
 		
-		private void RunExport(string o, string s)
+		private void RunExport(string documentPath, string exportPath)
 		{
 			try
 			{
-				Progress progress = (Progress)Autodesk.Navisworks.Api.Application.BeginProgress((string)GetResourceString(1508).ToString(), (string)GetResourceString(1532).ToString());
+				Progress progress = Autodesk.Navisworks.Api.Application.BeginProgress((string)GetResourceString(1508), (string)GetResourceString(1532));
 				if(!VWLicense.License().clo())
 				{
 					Autodesk.Navisworks.Api.Application.EndProgress();
 					System.Windows.Forms.MessageBox.Show((string)GetResourceString(268), (string)GetResourceString(384));
 					return;
 				}
-				string x=(string)GetResourceString(1614).ToString();
-				using Process y = new Process();
-				y.StartInfo = new ProcessStartInfo(){
-					FileName=Directory.GetParent(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)) + (string)GetResourceString(1690).ToString(),
-					Arguments=string.Concat(new []{(string)x,(string)GetResourceString(1738).ToString(), (string)o,(string)GetResourceString(1746).ToString(), (string)s,(string)GetResourceString(1756).ToString(),false.ToString(),(string)GetResourceString(1764).ToString(),true.ToString()}),
+				string licenseArgument=(string)GetResourceString(1614);
+				using Process process = new Process();
+				process.StartInfo = new ProcessStartInfo(){
+					FileName=Directory.GetParent(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)) + (string)GetResourceString(1690),
+					Arguments=string.Concat(new []{licenseArgument,(string)GetResourceString(1738), documentPath,(string)GetResourceString(1746), exportPath,(string)GetResourceString(1756),false.ToString(),(string)GetResourceString(1764),true.ToString()}),
 					UseShellExecute = false,
 					RedirectStandardOutput = true,
 					CreateNoWindow = true
 				};
-				y.Start();
-				using StreamReader output=y.StandardOutput;
+				process.Start();
+				using StreamReader output=process.StandardOutput;
 				// Cancellation is checked only after each output line, so it waits while the
 				// converter prints nothing.
 				while(!output.EndOfStream)
 				{
-					string ai=(string)output.ReadLine();
-					if(ai.Contains(GetResourceString(1770).ToString()))
+					string line=output.ReadLine();
+					if(line.Contains(GetResourceString(1770).ToString()))
 					{
-						int aj=ai.IndexOf(':');
-						int ak=ai.IndexOf('%');
+						int colonIndex=line.IndexOf(':');
+						int percentIndex=line.IndexOf('%');
 						// Takes the text between ": " and "%"; for "x: 42%" that is "42", so
 						// progress is 0.42. Unparsable text gives 0.
-						object an=(string)ai.Substring(aj + 2, ak - aj - 2);
-						int al=0;
-						int.TryParse((string)an, out al);
-						progress.Update(al/100.0);
+						string percentText=line.Substring(colonIndex + 2, percentIndex - colonIndex - 2);
+						int percentage=0;
+						int.TryParse(percentText, out percentage);
+						progress.Update(percentage/100.0);
 					}
 					if(progress.IsCanceled)
 					{
-						if(!y.HasExited) y.Kill();
+						if(!process.HasExited) process.Kill();
 						Autodesk.Navisworks.Api.Application.EndProgress();
 						isCanceled = true;
 						System.Windows.Forms.MessageBox.Show((string)GetResourceString(1792), (string)GetResourceString(1828));
