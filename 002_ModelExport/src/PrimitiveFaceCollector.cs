@@ -38,23 +38,23 @@ public class PrimitiveFaceCollector : InwSimplePrimitivesCB
 
     public void Triangle(InwSimpleVertex v1, InwSimpleVertex v2, InwSimpleVertex v3)
     {
-        VMFace temp = getdata(v1, v2, v3);
+        VMFace triangle = getdata(v1, v2, v3);
         // getdata gives null when a vertex cannot be read; that triangle is skipped.
-        if (temp == null) return;
+        if (triangle == null) return;
 
         // Each call adds exactly three vertices, so the vertex count is always a multiple of
         // three.
-        face.vertices.Add(new Point3D(temp.vertices[0].X, temp.vertices[0].Y, temp.vertices[0].Z));
-        face.vertices.Add(new Point3D(temp.vertices[1].X, temp.vertices[1].Y, temp.vertices[1].Z));
-        face.vertices.Add(new Point3D(temp.vertices[2].X, temp.vertices[2].Y, temp.vertices[2].Z));
+        face.vertices.Add(new Point3D(triangle.vertices[0].X, triangle.vertices[0].Y, triangle.vertices[0].Z));
+        face.vertices.Add(new Point3D(triangle.vertices[1].X, triangle.vertices[1].Y, triangle.vertices[1].Z));
+        face.vertices.Add(new Point3D(triangle.vertices[2].X, triangle.vertices[2].Y, triangle.vertices[2].Z));
 
         // Normals are added in the same order as their vertices, so with the setting on, normal i
         // belongs to vertex i.
         if ((ProductSettings.CommonSettings.getSettings.Normals))
         {
-            face.normals.Add(temp.normals[0]);
-            face.normals.Add(temp.normals[1]);
-            face.normals.Add(temp.normals[2]);
+            face.normals.Add(triangle.normals[0]);
+            face.normals.Add(triangle.normals[1]);
+            face.normals.Add(triangle.normals[2]);
         }
     }
 

@@ -141,7 +141,7 @@ namespace ModelExport
                 {
                     allitems = Autodesk.Navisworks.Api.Application.ActiveDocument.Models.RootItemDescendantsAndSelf;
                 }
-                IEnumerator<ModelItem> models = allitems.GetEnumerator();
+                IEnumerator<ModelItem> enumerator = allitems.GetEnumerator();
                 long cntAll = Enumerable.Count(allitems);
 
                 ModelItem currentModel = null;
@@ -160,9 +160,9 @@ namespace ModelExport
                     // The MoveNext result is not checked. The loop runs on cntAll, and skipped
                     // subtrees advance i, iCounter and the enumerator together so the three stay
                     // in step.
-                    models.MoveNext();
+                    enumerator.MoveNext();
 
-                    currentModel = models.Current;
+                    currentModel = enumerator.Current;
                     // A hidden item is skipped together with its whole subtree. This assumes the
                     // enumeration is depth-first, so the item's descendants come right after it.
                     if (currentModel.IsHidden) //if hidden
@@ -171,7 +171,7 @@ namespace ModelExport
                         i = i + tmpCnt;
                         for (int j = 0; j < tmpCnt; j++)
                         {
-                            models.MoveNext();
+                            enumerator.MoveNext();
                         }
                         iCounter = iCounter + tmpCnt;
                     }
@@ -190,7 +190,7 @@ namespace ModelExport
                                     i = i + tmpCnt;
                                     for (int j = 0; j < tmpCnt; j++)
                                     {
-                                        models.MoveNext();
+                                        enumerator.MoveNext();
                                     }
                                     iCounter = iCounter + tmpCnt;
                                     continue;
