@@ -644,11 +644,11 @@ namespace ModelExport
             return tmpFace;
         }
 
-        static bool Float3Equals(object x, object y)
+        static bool Float3Equals(float3 first, float3 second)
         {
             // Exact float comparison. Coordinates are cast to float before this, so points that
             // differ only beyond float precision merge, and any real difference keeps them apart.
-            if (((float3)x).x == ((float3)y).x && ((float3)x).y == ((float3)y).y && ((float3)x).z == ((float3)y).z)
+            if (first.x == second.x && first.y == second.y && first.z == second.z)
             {
                 return true;
             }

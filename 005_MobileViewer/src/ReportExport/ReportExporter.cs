@@ -16,7 +16,7 @@ namespace ReportExport
 		private bool isCanceled;
 		private double scale;
 
-		public void Notify(string o)
+		public void Notify(string text)
 		{
 		}
 		
@@ -120,9 +120,9 @@ namespace ReportExport
 			random = new Random();
 		}
 
-		internal static object GetResourceString(int o)
+		internal static object GetResourceString(int id)
 		{
-			return ResourceLookup.YARVIOICl(o);
+			return ResourceLookup.YARVIOICl(id);
 		}
 
 		internal static void InitializeRuntime()
